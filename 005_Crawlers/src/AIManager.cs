@@ -37,9 +37,6 @@ namespace Crawlers {
 
             active = true;
             if (threaded) {
-                if (aiThread != null) {
-                    aiThread.Abort();
-                }
                 aiThread = new Thread(new ThreadStart(RunAI));
                 aiThread.Start();
             } else {
@@ -50,7 +47,7 @@ namespace Crawlers {
         public void Stop() {
             active = false;
             if (aiThread != null) {
-                aiThread.Abort();
+                aiThread.Join();
             }
         }
 

@@ -7,7 +7,6 @@ using TorlaVex.Collections;
 using TorlaVex.PathFinding;
 using TorlaVex.Misc;
 using Crawlers.AI;
-using Crawlers.Statistics;
 
 namespace Crawlers
 {

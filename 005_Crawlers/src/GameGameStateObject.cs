@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 using TorlaVex;
 using TorlaVex.Misc;
@@ -23,7 +21,6 @@ using Crawlers.SetPieces;
 using Crawlers.UI;
 using Crawlers.Audio;
 
-using A_Light_Start.Properties;
 
 namespace Crawlers
 {
@@ -417,7 +414,7 @@ namespace Crawlers
             {
                 // vibrate the pad based on how close the enemy is
                 float playerDist2 = float.MaxValue;
-                if (player.State != DungeonObject.ObjectState.Dead)
+                if (player.State != DungeonCrawler.CrawlerState.Dead)
                 {
                     // Every entry is cast to SeekerCrawler, so any other enemy crawler type throws
                     // here.
@@ -786,13 +783,13 @@ namespace Crawlers
             {
                 switch (ad.Type)
                 {
-                    case ActionData.ActionType.ConsoleOutputAction:
+                    case ActionData.ActionType.ConsoleOutput:
                         ConsoleOutputActionData cAction = (ConsoleOutputActionData)ad;
                         actions.Add(
                             new ConsoleOutputAction(world, cAction.Output));
                         break;
 
-                    case ActionData.ActionType.TextBoxAction:
+                    case ActionData.ActionType.TextBox:
                         // The box is a third of the screen in each direction, centred, with a 5%
                         // margin on each side.
                         Vector2 size = new Vector2(world.ScreenRect.Width / 3f,
@@ -834,7 +831,7 @@ namespace Crawlers
                         actions.Add(tbAct);
                         break;
 
-                    case ActionData.ActionType.ChangeGridAction:
+                    case ActionData.ActionType.ChangeGrid:
                         ChangeGridActionData cgAction = (ChangeGridActionData)ad;
                         ChangeGridAction gridAct = new ChangeGridAction(world,
                             WorldGrid, 
@@ -844,13 +841,13 @@ namespace Crawlers
                         actions.Add(gridAct);
                         break;
 
-                    case ActionData.ActionType.TimerAction:
+                    case ActionData.ActionType.Timer:
                         TimerActionData tAction = (TimerActionData)ad;
                         TimerAction timerAct = new TimerAction(world, tAction.Time);
                         actions.Add(timerAct);
                         break;
 
-                    case ActionData.ActionType.SetPieceAction:
+                    case ActionData.ActionType.SetPiece:
                         SetPieceActionData spAction = (SetPieceActionData)ad;
                         SetPieceAction setterAct = new SetPieceAction(world, spAction.SetPieceKey);
                         actions.Add(setterAct);
@@ -1181,11 +1178,11 @@ namespace Crawlers
         {
             // The player and queen are checked only while alive, but enemies are checked every
             // frame. KillEnemy guards against repeats by reusing the running set piece.
-            if ((player.State != DungeonObject.ObjectState.Dead) &&
+            if ((player.State != DungeonCrawler.CrawlerState.Dead) &&
                 WorldGrid.GetCellState(player.Position) == WorldCell.CellState.Water)
                 KillPlayer();
 
-            if ((queen.State != DungeonObject.ObjectState.Dead) &&
+            if ((queen.State != DungeonCrawler.CrawlerState.Dead) &&
                 WorldGrid.GetCellState(queen.Position) == WorldCell.CellState.Water)
                 KillQueen();
 
@@ -1315,7 +1312,7 @@ namespace Crawlers
         {
             foreach (DungeonCrawler crawler in enemyCrawlers)
             {
-                if (crawler.State != DungeonObject.ObjectState.Dead &&
+                if (crawler.State != DungeonCrawler.CrawlerState.Dead &&
                     HasPassableLineofSightToCrawler(crawler, x, y, maxRange))
                 {
                     crawlers.Add(crawler);
@@ -1349,7 +1346,7 @@ namespace Crawlers
         public void KillQueen()
         {
             // The queen's state is not changed here; the LevelFailed scene handles it.
-            if (queen.State != DungeonObject.ObjectState.Dead)
+            if (queen.State != DungeonCrawler.CrawlerState.Dead)
             {
                 world.StartSetPiece("LevelFailed");
             }

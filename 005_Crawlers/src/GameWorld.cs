@@ -126,7 +126,7 @@ namespace Crawlers
             gameStateManager.ChangeState(null, gameStateObjects[gameState]);
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             // exit game state manager
             gameStateManager.Exit();
@@ -303,7 +303,7 @@ namespace Crawlers
                 gameStateManager.Update(gameTime, timeStep);
 
                 // if the new state has kicked in, change active state
-                if (gameState != nextGameState && gameStateManager.Phase == GameStateManager.ChangePhase.Cleanup)
+                if (gameState != nextGameState && gameStateManager.Phase == GameStateManager.ChangePhase.Transition2Out)
                 {
                     gameState = nextGameState;
                 }
@@ -332,12 +332,12 @@ namespace Crawlers
         protected override void DrawWorld(GameTime gameTime)
         {
             float timeStep = (float)gameTime.ElapsedGameTime.TotalSeconds;
-            // While a change is running, the scene is only rendered during Transition1 and
-            // Activating. In every other phase the state is not drawn, so only the loading text or
+            // While a change is running, the scene is only rendered while the outgoing state fades
+            // out (Transition1In) and the incoming one fades in (Transition2Out). In every other phase the state is not drawn, so only the loading text or
             // GUI and the overlay appear.
             if (gameStateManager.Active &&
-                gameStateManager.Phase != GameStateManager.ChangePhase.Transition1 &&
-                gameStateManager.Phase != GameStateManager.ChangePhase.Activating)
+                gameStateManager.Phase != GameStateManager.ChangePhase.Transition1In &&
+                gameStateManager.Phase != GameStateManager.ChangePhase.Transition2Out)
             {
                 // not one of those transitions, target the screen
                 GraphicsDevice.SetRenderTarget(null);

@@ -1,11 +1,8 @@
 using Microsoft.Xna.Framework;
 using TorlaVex;
 using Microsoft.Xna.Framework.Graphics;
-using TorlaVex.Statistics;
-using TorlaVex.Terrain;
 using Crawlers.UI;
 using System.Threading;
-using TorlaVex.UI;
 
 namespace Crawlers
 {

@@ -5,13 +5,11 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Xact;
 
 using TorlaVex;
 using TorlaVex.Misc;
-using TorlaVex.GameComponent;
+using GameTextBox = TorlaVex.Misc.GameTextBox;
 
-using STMaths;
 using TalteNia;
 using CrawlersData;
 
@@ -941,7 +939,7 @@ namespace Crawlers
                         case ActionData.ActionType.ChangeGrid:
                             ChangeGridActionData changeGrid = action as ChangeGridActionData;
                             world.Console.Add(string.Format("   {0}: {1}", i, action.Type));                            
-                            world.Console.Add(string.Format("        output: {0}, state: {1} start: {2} {3} end: {4} {5}", changeGrid.ConsoleOutput, changeGrid.State.ToString(), changeGrid.StartIndex.X, changeGrid.StartIndex.Y, changeGrid.EndIndex.X, changeGrid.EndIndex.Y));
+                            world.Console.Add(string.Format("        state: {0} start: {1} {2} end: {3} {4}", changeGrid.State.ToString(), changeGrid.StartIndex.X, changeGrid.StartIndex.Y, changeGrid.EndIndex.X, changeGrid.EndIndex.Y));
                             break;
                     }
 
@@ -1404,7 +1402,7 @@ namespace Crawlers
                             levelData.Grid[i, j].State = GridData.CellData.CellState.Water;
                             break;
                         case WorldCell.CellState.Power:
-                            levelData.Grid[i, j].State = GridData.CellData.CellState.Energy;
+                            levelData.Grid[i, j].State = GridData.CellData.CellState.Power;
                             break;
                     }
                 }

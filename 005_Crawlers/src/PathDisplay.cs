@@ -227,7 +227,7 @@ namespace Crawlers
 
                 // Noise sampled at the local position varies the half-width, pathWidth + offset,
                 // along the ribbon.
-                float offset = PerlinNoise.InterpolatedNoise_2D(x, y);
+                float offset = PerlinNoise.InterpolatedNoise_2D(x, y, STMaths.InterpolationType.Linear);
                 offset *= pathWidth;
 
                 vpnt1 = vertices[i * 2];

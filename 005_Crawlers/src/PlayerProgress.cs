@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using Microsoft.Xna.Framework.Storage;
 using QualaFen;
 using TorlaVex.Misc;
 using TorlaVex;

@@ -147,7 +147,7 @@ namespace Crawlers
             }
             
 
-            gameState.WorldGrid.SetAreaDiscoverd(XIndex, YIndex, 2);
+            gameState.WorldGrid.SetAreaDiscoverd(XIndex, YIndex, 2, true);
 
             // Prongs are updated before base.Update, so they read the queen's position as it was
             // before that call.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TorlaVex.Graphics.Rendering;
 using TorlaVex.Misc;
 using TorlaVex.Physics;
 using Microsoft.Xna.Framework;
@@ -152,7 +151,7 @@ namespace Crawlers
 
 			// Marks this cell changed every frame so the grid refreshes the area around the moving
 			// seeker.
-			gameState.WorldGrid.SetAreaChanged(XIndex, YIndex);
+			gameState.WorldGrid.SetAreaChanged(XIndex, YIndex, 1);
 
 			base.Update(timeStep);
 		}

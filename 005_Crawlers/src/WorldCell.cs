@@ -33,7 +33,8 @@ namespace Crawlers
             Earth,
             Rock,
             Water,
-            Power
+            Power,
+            Count
         }
 
         private GameWorld world;

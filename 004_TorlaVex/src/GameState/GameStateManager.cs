@@ -49,7 +49,8 @@ namespace TorlaVex.GameState
         {
             this.game = game;
 
-            loadThread = new Thread(LoadingThreadMain);
+            // A background thread, so that it ends with the game.
+            loadThread = new Thread(LoadingThreadMain) { IsBackground = true };
             Phase = ChangePhase.InActive;
 
             this.transition1 = transition1;
@@ -66,8 +67,8 @@ namespace TorlaVex.GameState
         
         public void Exit()
         {
-            if (loadThread != null && loadThread.IsAlive)
-                loadThread.Abort();
+            // The loading thread waits on loadLock, held by the game thread, and being a
+            // background thread it ends with the process.
         }
 
         /// <summary>
@@ -77,7 +78,9 @@ namespace TorlaVex.GameState
         {
             // SetProcessorAffinity is the Xbox 360 call for pinning a thread. It keeps loading on
             // hardware thread 3.
+#if XBOX
             Thread.CurrentThread.SetProcessorAffinity(new int[] { 3 });
+#endif
 
             STContentManager contentManager = game.Content as STContentManager;
             while (true)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 
-using TorlaVex.Engine;
 
 namespace TorlaVex.Misc
 {
@@ -157,9 +156,8 @@ namespace TorlaVex.Misc
         public void Deactivate()
         {
             workerActive = false;
-            // Abort ends the thread even mid-load; the flag alone would let it finish its current
-            // pass and sleep.
-            workerThread.Abort();
+            // The thread sees the flag after its current pass and sleep, and ends.
+            workerThread.Join();
         }
 
         #endregion

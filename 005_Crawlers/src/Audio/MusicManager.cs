@@ -167,7 +167,7 @@ namespace Crawlers.Audio
 
                         // A two-second fade-up starts only when no fade is running and the fader
                         // is not already in its fade-up phase.
-                        if (!volumeFader.Active && volumeFader.Phase != STFader.FadePhase.FADEUP)
+                        if (!volumeFader.Active && volumeFader.Phase != STFader.FadePhase.FadeUp)
                         {
                             FadeUpVolume(2.0f);
                         }
@@ -183,7 +183,7 @@ namespace Crawlers.Audio
                     {
                         // Once playTime runs out the fade-down starts; the cue keeps playing until
                         // the fade hits zero and stops it.
-                        if (!volumeFader.Active && volumeFader.Phase != STFader.FadePhase.FADEDOWN)
+                        if (!volumeFader.Active && volumeFader.Phase != STFader.FadePhase.FadeDown)
                         {
                             FadeDownVolume(1.0f);
                         }

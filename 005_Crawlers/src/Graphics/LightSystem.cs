@@ -1,4 +1,3 @@
-using TorlaVex.Rendering;
 using Microsoft.Xna.Framework.Graphics;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;

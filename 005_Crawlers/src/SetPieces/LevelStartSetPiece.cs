@@ -1,6 +1,4 @@
 using Microsoft.Xna.Framework;
-using Crawlers.DungeonObjects;
-using Crawlers.Controllers;
 
 namespace Crawlers.SetPieces
 {

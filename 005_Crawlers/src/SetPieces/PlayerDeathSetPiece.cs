@@ -36,7 +36,7 @@ namespace Crawlers.SetPieces
 
             if (this.SetPieceTime > 4)
             {
-                if (queen.State == QueenState.Dead)
+                if (queen.State == DungeonCrawler.CrawlerState.Dead)
                 {
                     this.Stop();
                     return;

@@ -125,7 +125,7 @@ namespace Crawlers.UI
             rootMenuLayout.HGap = 10;
             rootMenuLayout.RowWidth = 0;
             rootMenuLayout.ColumnHeight = 0;
-            rootMenuLayout.FlowType = TalteNia.FlowLayout.Flow.COLUMN;
+            rootMenuLayout.FlowType = TalteNia.FlowLayout.Flow.Vertical;
             rootMenuLayout.ScrollSpeed = 6;
             // Placed at 10% across and 40% down the title-safe area, offset by its origin.
             rootMenuLayout.X = (int)(world.TitleSafeSize.X * 0.1f + world.TitleSafeLocation.X);

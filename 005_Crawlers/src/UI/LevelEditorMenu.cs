@@ -3,10 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TalteNia;
 using TorlaVex.Misc;
-using Crawlers.Core;
-using Crawlers.Entities;
-using TorlaVex.TimeFuncs;
-using Crawlers.Entities.Levels;
 
 namespace Crawlers.UI {
     /// <summary>
@@ -128,7 +124,7 @@ namespace Crawlers.UI {
             menuLayout.HGap = 10;
             menuLayout.RowWidth = 0;
             menuLayout.ColumnHeight = 0;
-            menuLayout.FlowType = FlowLayout.Flow.VERTICAL_LEFT_TO_RIGHT;
+            menuLayout.FlowType = FlowLayout.Flow.Vertical;
             menuLayout.ScrollSpeed = 6.0f;
             // The root menu is placed inside the title-safe area, 10% across and 40% down from its
             // origin. The other sub-menus use the full screen rectangle instead.
@@ -270,7 +266,7 @@ namespace Crawlers.UI {
             menuLayout.HGap = 10;
             menuLayout.RowWidth = 0;
             menuLayout.ColumnHeight = 0;
-            menuLayout.FlowType = FlowLayout.Flow.VERTICAL_LEFT_TO_RIGHT;
+            menuLayout.FlowType = FlowLayout.Flow.Vertical;
             menuLayout.ScrollSpeed = 6.0f;
             menuLayout.X = (int)(world.ScreenRect.Width * 0.1f);
             menuLayout.Y = (int)(world.ScreenRect.Height * 0.4f);
@@ -378,7 +374,7 @@ namespace Crawlers.UI {
             menuLayout.HGap = 10;
             menuLayout.RowWidth = 0;
             menuLayout.ColumnHeight = 0;
-            menuLayout.FlowType = FlowLayout.Flow.VERTICAL_LEFT_TO_RIGHT;
+            menuLayout.FlowType = FlowLayout.Flow.Vertical;
             menuLayout.ScrollSpeed = 6.0f;
             menuLayout.X = (int)(world.ScreenRect.Width * 0.1f);
             menuLayout.Y = (int)(world.ScreenRect.Height * 0.4f);
@@ -515,7 +511,7 @@ namespace Crawlers.UI {
             menuLayout.HGap = 10;
             menuLayout.RowWidth = 0;
             menuLayout.ColumnHeight = 0;
-            menuLayout.FlowType = FlowLayout.Flow.VERTICAL_LEFT_TO_RIGHT;
+            menuLayout.FlowType = FlowLayout.Flow.Vertical;
             menuLayout.ScrollSpeed = 6.0f;
             menuLayout.X = (int)(world.ScreenRect.Width * 0.1f);
             menuLayout.Y = (int)(world.ScreenRect.Height * 0.4f);
@@ -589,7 +585,7 @@ namespace Crawlers.UI {
             menuLayout.HGap = 10;
             menuLayout.RowWidth = 0;
             menuLayout.ColumnHeight = 0;
-            menuLayout.FlowType = FlowLayout.Flow.VERTICAL_LEFT_TO_RIGHT;
+            menuLayout.FlowType = FlowLayout.Flow.Vertical;
             menuLayout.ScrollSpeed = 6.0f;
             menuLayout.X = (int)(world.ScreenRect.Width * 0.1f);
             menuLayout.Y = (int)(world.ScreenRect.Height * 0.4f);
@@ -630,7 +626,7 @@ namespace Crawlers.UI {
             menuLayout.HGap = 10;
             menuLayout.RowWidth = 0;
             menuLayout.ColumnHeight = 0;
-            menuLayout.FlowType = FlowLayout.Flow.VERTICAL_LEFT_TO_RIGHT;
+            menuLayout.FlowType = FlowLayout.Flow.Vertical;
             menuLayout.ScrollSpeed = 6.0f;
             menuLayout.X = (int)(world.ScreenRect.Width * 0.1f);
             menuLayout.Y = (int)(world.ScreenRect.Height * 0.4f);

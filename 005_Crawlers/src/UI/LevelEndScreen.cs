@@ -206,7 +206,7 @@ namespace Crawlers.UI
             layout.HGap = 10;
             layout.RowWidth = 0;
             layout.ColumnHeight = 0;
-            layout.FlowType = FlowLayout.Flow.COLUMN;
+            layout.FlowType = FlowLayout.Flow.Vertical;
             layout.X = (int)(world.TitleSafeSize.X * 0.3f + world.TitleSafeLocation.X);
             layout.Y = (int)(world.TitleSafeSize.Y * 0.4f + world.TitleSafeLocation.Y);
 
@@ -255,7 +255,7 @@ namespace Crawlers.UI
             layout.HGap = 10;
             layout.RowWidth = 0;
             layout.ColumnHeight = 0;
-            layout.FlowType = FlowLayout.Flow.COLUMN;
+            layout.FlowType = FlowLayout.Flow.Vertical;
             layout.X = (int)(world.TitleSafeSize.X * 0.3f + world.TitleSafeLocation.X);
             layout.Y = (int)(world.TitleSafeSize.Y * 0.25f + world.TitleSafeLocation.Y);
 

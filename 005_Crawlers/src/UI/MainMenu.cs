@@ -7,7 +7,6 @@ using TalteNia;
 using System.IO;
 using TorlaVex;
 using TorlaVex.Input;
-using TorlaVex.Levels;
 using TorlaVex.Collections;
 using TorlaVex.Misc;
 

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using TalteNia;
 using Microsoft.Xna.Framework.Audio;
 using System;
-using Crawlers.Gameplay;
 
 namespace Crawlers.UI
 {

@@ -3,7 +3,6 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TorlaVex.Graphics;
-using TorlaVex.Misc.GameTextBox.Page;
 
 namespace TorlaVex.Misc.GameTextBox
 {
@@ -23,7 +22,7 @@ namespace TorlaVex.Misc.GameTextBox
             SpriteColour = Color.White;
         }
 
-        public Page.Page BuildPage(float maxWidth)
+        public Page BuildPage(float maxWidth)
         {
             return BuildPage(maxWidth, 0);
         }
@@ -34,9 +33,9 @@ namespace TorlaVex.Misc.GameTextBox
         /// below the previous one. For example, with minLineHeight 20 and segments 14 and 24 high,
         /// the next line starts 24 lower.
         /// </summary>
-        public Page.Page BuildPage(float maxWidth, float minLineHeight)
+        public Page BuildPage(float maxWidth, float minLineHeight)
         {
-            Page.Page page = new Page.Page();
+            Page page = new Page();
             StringBuilder tmpSB = STStringUtil.PopStringBuilder();
             List<Page.Line.LineSegment> current = new List<Page.Line.LineSegment>();
             float y = 0;
