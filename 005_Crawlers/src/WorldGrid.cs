@@ -59,7 +59,8 @@ namespace Crawlers
 
         /// <summary>
         /// Per-instance layout for the shader. The four matrix rows go in BlendWeight 0 to 3 at
-        /// offsets 0, 16, 32 and 48, and the colour goes in Normal 0 at offset 64. The offsets
+        /// offsets 0, 16, 32 and 48, the colour goes in Color 0 at offset 64, and the side and
+        /// the two indices in TextureCoordinate 1 at offset 80. The offsets
         /// follow the field order of CellInstanceData, so reordering those fields means changing
         /// these offsets too.
         /// </summary>
@@ -68,17 +69,15 @@ namespace Crawlers
                                                         new VertexElement(16, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight,  1),
                                                         new VertexElement(32, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight,  2),
                                                         new VertexElement(48, VertexElementFormat.Vector4, VertexElementUsage.BlendWeight,  3),
-                                                        new VertexElement(64, VertexElementFormat.Vector4, VertexElementUsage.Normal, 0),
-                                                        new VertexElement(80, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate,  1),
-                                                        new VertexElement(84, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate,  2),
-                                                        new VertexElement(88, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate,  3));
+                                                        new VertexElement(64, VertexElementFormat.Vector4, VertexElementUsage.Color, 0),
+                                                        new VertexElement(80, VertexElementFormat.Vector3, VertexElementUsage.TextureCoordinate,  1));
         struct CellInstanceData
         {
             public Matrix transform;
             public Vector4 colour;
-            public int side;
-            public int xIndex;
-            public int zIndex;
+            public float side;
+            public float xIndex;
+            public float zIndex;
         };
 
         CellInstanceData cellData = new CellInstanceData();

@@ -49,8 +49,7 @@ namespace TorlaVex.GameState
         {
             this.game = game;
 
-            // A background thread, so that it ends with the game.
-            loadThread = new Thread(LoadingThreadMain) { IsBackground = true };
+            loadThread = new Thread(LoadingThreadMain);
             Phase = ChangePhase.InActive;
 
             this.transition1 = transition1;
@@ -67,9 +66,13 @@ namespace TorlaVex.GameState
         
         public void Exit()
         {
-            // The loading thread waits on loadLock, held by the game thread, and being a
-            // background thread it ends with the process.
+            // The loading thread waits for loadLock, which the game thread holds; released with
+            // exiting set, the thread ends.
+            exiting = true;
+            loadLock.Unlock();
         }
+
+        private volatile bool exiting;
 
         /// <summary>
         /// Entry point for the loading thread.
@@ -88,6 +91,8 @@ namespace TorlaVex.GameState
                 // Each cycle waits here until Update unlocks. It then clears stateLoaded to signal
                 // that it has taken over, and unlocks so Update can lock again for the next cycle.
                 loadLock.Lock();
+                if (exiting)
+                    return;
                 stateLoaded = false;
                 Thread.Sleep(1000);
                 loadLock.Unlock();

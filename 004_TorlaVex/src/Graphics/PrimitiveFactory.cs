@@ -485,9 +485,11 @@ namespace TorlaVex.Graphics
             vertexBuffer.SetData<VertexPositionNormalTexture>(vertices.ToArray());
 
             primitive.IndexType = typeof(ushort);
+            // Sized by IndexElementSize: MonoGame's constructor that takes the index type cannot
+            // measure it.
             IndexBuffer indexBuffer =
                 new IndexBuffer(graphicsDevice,
-                                primitive.IndexType,
+                                IndexElementSize.SixteenBits,
                                 indices.Count,
                                 BufferUsage.None);
 
