@@ -101,8 +101,9 @@ namespace Crawlers
             vertexBuffer.SetData(vertices.ToArray());
 
             // Sized for pathLength segments of six indices each (60). UpdateNodes writes at most
-            // (pathLength - 1) * 6 = 54.
-            indexBuffer = new DynamicIndexBuffer(world.GraphicsDevice, typeof(ushort), pathLength * 6, BufferUsage.None);
+            // (pathLength - 1) * 6 = 54. Sixteen-bit (ushort) indices, named by IndexElementSize:
+            // MonoGame's constructor that takes the index type cannot measure it.
+            indexBuffer = new DynamicIndexBuffer(world.GraphicsDevice, IndexElementSize.SixteenBits, pathLength * 6, BufferUsage.None);
 
 
             renderCommand.Primitives.Clear();

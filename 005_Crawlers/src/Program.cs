@@ -10,6 +10,7 @@ namespace Crawlers
 			// Run blocks until the game exits, and the using block then disposes the world.
 			using (GameWorld game = new GameWorld())
 			{
+				game.Components.Add(new GamePadStandIn.KeyboardGamePad(game));
 				game.Run();
 			}
 		}
