@@ -185,7 +185,8 @@ namespace Crawlers
                     levelData = world.LevelManager.LoadLevelData(LevelFilePath);
 
                 levelLoadFailed = (levelData == null);
-                LevelName = Path.GetFileNameWithoutExtension(LevelFilePath);
+                // The level paths use backslashes, which System.IO.Path reads as separators on Windows only.
+                LevelName = Path.GetFileNameWithoutExtension(LevelFilePath.Replace('\\', Path.DirectorySeparatorChar));
             }
             else
             {

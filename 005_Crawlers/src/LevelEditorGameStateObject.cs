@@ -132,7 +132,8 @@ namespace Crawlers
             {
                 levelData = world.LevelManager.LoadLevelData(LevelFilePath);
                 levelLoadFailed = levelData == null;
-                LevelName = System.IO.Path.GetFileNameWithoutExtension(LevelFilePath);
+                // The level paths use backslashes, which System.IO.Path reads as separators on Windows only.
+                LevelName = System.IO.Path.GetFileNameWithoutExtension(LevelFilePath.Replace('\\', System.IO.Path.DirectorySeparatorChar));
             }
             else
             {

@@ -105,7 +105,7 @@ namespace Crawlers.UI
                             string nextFile = stateObject.LevelData.NextLevelInfo.FilePath;
                             if (!string.IsNullOrEmpty(nextFile))
                             {
-                                world.LevelManager.GetUserLevelLocation(nextFile);
+                                world.ShowGame(world.LevelManager.GetUserLevelLocation(nextFile), false);
 
                                 return;
                             }
