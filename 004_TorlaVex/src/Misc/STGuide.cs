@@ -37,7 +37,7 @@ namespace TorlaVex.Misc
 
             // The gamer is looked up by position in SignedInGamers. If fewer gamers are signed in
             // than the player number, it stays null.
-            if (player <= Gamer.SignedInGamers.Count)
+            if (player > 0 && player <= Gamer.SignedInGamers.Count)
                 gamer = Gamer.SignedInGamers[player - 1];
 
             List<string> buttons = new List<string>();
@@ -62,7 +62,7 @@ namespace TorlaVex.Misc
 
             SignedInGamer gamer = null;
 
-            if (player <= Gamer.SignedInGamers.Count)
+            if (player > 0 && player <= Gamer.SignedInGamers.Count)
                 gamer = Gamer.SignedInGamers[player - 1];
 
             // Check to see if we actually have a gamer signed in in either controller.

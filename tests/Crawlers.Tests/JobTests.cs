@@ -1,0 +1,216 @@
+using System;
+using System.IO;
+using System.Linq;
+using CrawlersData;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Crawlers.Tests
+{
+    [Collection("Game")]
+    public class JobTests
+    {
+        public JobTests(GameHost host) { this.host = host; }
+
+        readonly GameHost host;
+
+        [Fact]
+        public void Job1_StartShowsTheMenuWorldLitByTheWanderingLight()
+        {
+            host.WaitForState(GameWorld.GameState.MainMenu);
+            Assert.Equal(1280, host.World.ScreenRect.Width);
+            Assert.Equal(720, host.World.ScreenRect.Height);
+            MainMenuGameStateObject menu = host.StateObject<MainMenuGameStateObject>(GameWorld.GameState.MainMenu);
+            Assert.NotNull(menu.WorldGrid);
+            Assert.NotEmpty(GameHost.Field<System.Collections.IList>(host.World.LightSystem, "visiblePointLights"));
+        }
+
+        [Fact]
+        public void Job2_StartClaimsThePlayerAndAStorageDevice()
+        {
+            host.MainMenu(paid: false);
+            Assert.Equal(1, host.World.PlayerIndex);
+            Assert.True(host.World.StorageManager.StorageDeviceReady);
+            Assert.True(Directory.Exists(Path.Combine(host.StorageFolder, "UserLevels")));
+            Assert.Equal("MainMenu", host.Do(() => host.MainMenu().CurrentMenu));
+        }
+
+        [Fact]
+        public void Job3_TrialMainMenuMovesShowsCreditsAndLocksTheFullGame()
+        {
+            host.MainMenu(paid: false);
+            string quickPlay = string.Format("Quick Play ({0} plays remaining)", 2 - QuickPlays());
+            var labels = host.Labels(host.MainMenu);
+            Assert.Equal("Purchase Game", labels[0].Text.ToString());
+            Assert.Equal(quickPlay, labels[1].Text.ToString());
+            Assert.False(labels.Single(l => l.Text.ToString().StartsWith("Play Level")).Enabled);
+            Assert.False(labels.Single(l => l.Text.ToString().StartsWith("Level Editor")).Enabled);
+
+            Assert.Equal(quickPlay, host.Selected(host.MainMenu));
+            host.Press(Keys.S);
+            Assert.Equal("Tutorial", host.Selected(host.MainMenu));
+            host.Press(Keys.W);
+            Assert.Equal(quickPlay, host.Selected(host.MainMenu));
+
+            host.Choose(host.MainMenu, "Credits");
+            Assert.Equal("Credits", host.Do(() => host.MainMenu().CurrentMenu));
+            host.Press(Keys.Back);
+            Assert.Equal("MainMenu", host.Do(() => host.MainMenu().CurrentMenu));
+
+            var output = new StringWriter();
+            Console.SetOut(output);
+            host.Choose(host.MainMenu, "Purchase Game");
+            host.Frames(3);
+            Assert.Contains("Please sign in with a Live Enabled account to purchase.", output.ToString());
+        }
+
+        [Fact]
+        public void Job4_QuickPlayGeneratesALevelAndCountsTheTrialPlays()
+        {
+            host.MainMenu(paid: false);
+            int before = QuickPlays();
+            host.Choose(host.MainMenu, string.Format("Quick Play ({0} plays remaining)", 2 - before));
+            host.WaitForState(GameWorld.GameState.Game);
+
+            GameGameStateObject game = host.StateObject<GameGameStateObject>(GameWorld.GameState.Game);
+            int power = host.Do(() => game.WorldGrid.GetCellsOfType(WorldCell.CellState.Power));
+            Assert.True(power > 0);
+            Assert.Equal(power, game.TargetPower);
+            Assert.Equal(before + 1, QuickPlays());
+
+            QuickPlays(2);
+            host.MainMenu(paid: false);
+            Assert.False(host.Labels(host.MainMenu).Single(l => l.Text.ToString() == "Quick Play (0 plays remaining)").Enabled);
+            QuickPlays(before + 1);
+        }
+
+        int QuickPlays() { return host.Do(() => GameHost.Static<int>(typeof(Crawlers.UI.MainMenu), "quickPlays")); }
+
+        void QuickPlays(int plays) { typeof(Crawlers.UI.MainMenu).GetField("quickPlays", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, plays); }
+
+        [Fact]
+        public void Job4_EnergyCarriedToTheLairCompletesTheLevelWithBloom()
+        {
+            host.MainMenu(paid: true);
+            SaveUserLevel("One", "");
+            GameGameStateObject game = Play("One");
+
+            host.Press(Keys.S);
+            host.Until(() => game.Player.State == DungeonCrawler.CrawlerState.Idle);
+            host.Hold(Keys.Space);
+            host.Until(() => game.Player.PowerCollected == 1);
+            host.Release(Keys.Space);
+            host.Press(Keys.W);
+            host.Until(() => game.Player.State == DungeonCrawler.CrawlerState.Idle && game.IsPlayerInLair());
+            host.Hold(Keys.Q);
+            host.Until(() => game.Queen.PowerConsumed == 1);
+            host.Release(Keys.Q);
+
+            host.Until(() => host.World.Bloom);
+            LevelEndScreenShown(game);
+            host.Press(Keys.Space);
+            host.WaitForState(GameWorld.GameState.MainMenu);
+        }
+
+        [Fact]
+        public void Job6_InGameMenuResumesRestartsAndExits()
+        {
+            host.MainMenu(paid: true);
+            SaveUserLevel("One", "");
+            GameGameStateObject game = Play("One");
+
+            host.Press(Keys.Enter);
+            Assert.True(host.Do(() => GameHost.Field<bool>(game, "menuActive")));
+            host.Choose(host.InGameMenu, "Resume");
+            host.Frames(2);
+            Assert.False(host.Do(() => GameHost.Field<bool>(game, "menuActive")));
+
+            host.Press(Keys.Enter);
+            host.Choose(host.InGameMenu, "Restart");
+            host.Choose(host.InGameMenu, "Yes");
+            host.Until(() => host.World.IsChangingState());
+            host.WaitForState(GameWorld.GameState.Game);
+            Assert.Equal("One", game.LevelName);
+
+            host.Press(Keys.Enter);
+            host.Choose(host.InGameMenu, "Exit");
+            host.Choose(host.InGameMenu, "Yes");
+            host.WaitForState(GameWorld.GameState.MainMenu);
+        }
+
+        [Fact]
+        public void Job7_TutorialPlaysItsStoryLevelWithItsTextBox()
+        {
+            host.MainMenu(paid: false);
+            host.Choose(host.MainMenu, "Tutorial");
+            host.WaitForState(GameWorld.GameState.Game);
+            GameGameStateObject game = host.StateObject<GameGameStateObject>(GameWorld.GameState.Game);
+            Assert.Equal("A Light Start", game.LevelName);
+            host.Until(() => GameHost.Field<int>(host.World, "activeTextBox") >= 0);
+            for (int page = 0; page < 10 && host.Do(() => GameHost.Field<int>(host.World, "activeTextBox") >= 0); page++)
+                host.Press(Keys.Space, 2);
+            Assert.Equal(-1, host.Do(() => GameHost.Field<int>(host.World, "activeTextBox")));
+        }
+
+        [Fact]
+        public void Job8_PlayLevelListsTheOwnAndStockLevels()
+        {
+            host.MainMenu(paid: true);
+            SaveUserLevel("Mine", "");
+            host.Choose(host.MainMenu, "Play Level");
+            var names = host.Labels(host.MainMenu).Select(l => l.Text.ToString()).ToList();
+            Assert.Contains("Mine", names);
+            foreach (string stock in new[] { "A Sea of Hope", "Bottleneck", "Corridor", "Dark Temple", "De moat ion", "Four Corners", "River Crossing", "Rocky Pebbles", "Spiral", "Water Race" })
+                Assert.Contains(stock, names);
+
+            host.Choose(host.MainMenu, "Spiral");
+            host.WaitForState(GameWorld.GameState.Game);
+            GameGameStateObject game = host.StateObject<GameGameStateObject>(GameWorld.GameState.Game);
+            Assert.Equal("Spiral", game.LevelName);
+            Assert.Equal(7, game.TargetPower);
+        }
+
+        [Fact]
+        public void Job10_ACompletedLevelGoesOnToTheLevelItNames()
+        {
+            host.MainMenu(paid: true);
+            SaveUserLevel("First", "Second");
+            SaveUserLevel("Second", "");
+            GameGameStateObject game = Play("First");
+
+            host.Do(() => { game.Queen.PowerConsumed = 1; game.QueenConsumedPower(); });
+            LevelEndScreenShown(game);
+            host.Press(Keys.Space);
+            host.Until(() => host.World.IsChangingState());
+            host.WaitForState(GameWorld.GameState.Game);
+            Assert.Equal("Second", game.LevelName);
+        }
+
+        GameGameStateObject Play(string level)
+        {
+            host.Do(() => host.World.ShowGame(host.World.LevelManager.GetUserLevelLocation(level), false));
+            host.Until(() => host.World.IsChangingState());
+            host.WaitForState(GameWorld.GameState.Game);
+            return host.StateObject<GameGameStateObject>(GameWorld.GameState.Game);
+        }
+
+        void LevelEndScreenShown(GameGameStateObject game)
+        {
+            host.Until(() => GameHost.Field<Crawlers.UI.LevelEndScreen>(game, "levelEndScreen").Shown);
+        }
+
+        /// <summary>A small level with one energy cell just below the lair.</summary>
+        void SaveUserLevel(string name, string next)
+        {
+            LevelData level = new LevelData();
+            level.Grid = new GridData();
+            level.Grid.SetupNewGrid(20, 20, GridData.CellData.CellState.Earth);
+            level.Lair = new CellIndexData(10, 10);
+            level.PlayerReviveCost = 1;
+            level.NextLevelInfo.FilePath = next;
+            level.Grid[10, 12].State = GridData.CellData.CellState.Power;
+            using (Stream stream = File.Create(Path.Combine(host.StorageFolder, "UserLevels", name + ".lvl")))
+                LevelData.Save(stream, level);
+        }
+    }
+}
