@@ -206,6 +206,11 @@ namespace Crawlers.Tests
             });
         }
 
+        internal static MenuControl EditorMenu(this GameHost host)
+        {
+            return GameHost.Field<MenuControl>(GameHost.Field<object>(host.StateObject<LevelEditorGameStateObject>(GameWorld.GameState.LevelEditor), "menu"), "menu");
+        }
+
         /// <summary>Moves down to the entry and presses A on it.</summary>
         internal static void Choose(this GameHost host, Func<MenuControl> menu, string entry)
         {

@@ -171,6 +171,97 @@ namespace Crawlers.Tests
         }
 
         [Fact]
+        public void Job9_LevelEditorCreatesPaintsPlacesSavesPlaysAndDeletes()
+        {
+            host.MainMenu(paid: true);
+            host.Choose(host.MainMenu, "Level Editor");
+            host.Choose(host.MainMenu, "Create New");
+            host.Choose(host.MainMenu, "Set Name");
+            host.Until(() => host.MainMenu().CurrentMenu == "LevelEditorNew");
+            string name = host.Do(() => GameHost.Field<string>(GameHost.Field<object>(host.StateObject<MainMenuGameStateObject>(GameWorld.GameState.MainMenu), "mainMenu"), "newLevelName"));
+            host.Choose(host.MainMenu, "Confirm");
+            host.WaitForState(GameWorld.GameState.LevelEditor);
+
+            LevelEditorGameStateObject editor = host.StateObject<LevelEditorGameStateObject>(GameWorld.GameState.LevelEditor);
+            Assert.Equal(name, editor.LevelName);
+            Func<WorldCell> cursor = () => editor.WorldGrid.GetCell(GameHost.Field<DungeonCamera>(editor, "camera").CameraPosition);
+            host.Press(Keys.Space);
+            Assert.Equal(WorldCell.CellState.Empty, host.Do(() => cursor().State));
+            host.Press(Keys.Back);
+            Assert.Equal(WorldCell.CellState.Earth, host.Do(() => cursor().State));
+            int earth = host.Do(() => editor.WorldGrid.GetCellsOfType(WorldCell.CellState.Earth));
+            host.Press(Keys.E);
+            Assert.True(host.Do(() => editor.WorldGrid.GetCellsOfType(WorldCell.CellState.Earth)) < earth);
+
+            host.Press(Keys.L, 20);
+            host.Press(Keys.C);
+            host.Press(Keys.Space);
+            WorldCell lair = host.Do(cursor);
+            host.Press(Keys.I, 20);
+            host.Press(Keys.C);
+            host.Press(Keys.Space);
+            host.Until(() => GameHost.Field<System.Collections.IList>(editor, "seekers").Count == 1);
+            host.Press(Keys.Back);
+            host.Until(() => GameHost.Field<System.Collections.IList>(editor, "seekers").Count == 0);
+            host.Press(Keys.Space);
+            host.Until(() => GameHost.Field<System.Collections.IList>(editor, "seekers").Count == 1);
+            Assert.NotNull(GameHost.Field<object>(editor, "mapView"));
+
+            Tool("Generate Random");
+            host.Choose(host.EditorMenu, "Yes");
+            host.Until(() => editor.WorldGrid.GetCellsOfType(WorldCell.CellState.Rock) > 0);
+            Tool("Remove Seeker Spawn Points");
+            host.Until(() => GameHost.Field<System.Collections.IList>(editor, "seekers").Count == 0);
+            Tool("Add Random Seeker Spawn Points");
+            host.Until(() => GameHost.Field<System.Collections.IList>(editor, "seekers").Count > 0);
+            int energy = host.Do(() => editor.WorldGrid.GetCellsOfType(WorldCell.CellState.Power));
+            Tool("Add Random Energy");
+            host.Until(() => editor.WorldGrid.GetCellsOfType(WorldCell.CellState.Power) > energy);
+            host.Do(() => WorldGenerator.SetLair(host.World, editor, lair.XIndex, lair.YIndex));
+
+            host.Press(Keys.Enter);
+            host.Choose(host.EditorMenu, "Back");
+            host.Choose(host.EditorMenu, "Save and Play");
+            host.Choose(host.EditorMenu, "Yes");
+            host.Until(() => host.World.IsChangingState());
+            host.WaitForState(GameWorld.GameState.Game);
+            Assert.True(host.StateObject<GameGameStateObject>(GameWorld.GameState.Game).LevelEditorLevel);
+            host.Press(Keys.Enter);
+            host.Choose(host.InGameMenu, "Exit");
+            host.Choose(host.InGameMenu, "Yes");
+            host.Until(() => host.World.IsChangingState());
+            host.WaitForState(GameWorld.GameState.LevelEditor);
+            Assert.Equal(name, editor.LevelName);
+
+            host.Press(Keys.Enter);
+            host.Choose(host.EditorMenu, "Save and Exit");
+            host.Choose(host.EditorMenu, "Yes");
+            host.Until(() => host.World.IsChangingState());
+            host.WaitForState(GameWorld.GameState.MainMenu);
+            string file = Path.Combine(host.StorageFolder, "UserLevels", name + ".lvl");
+            LevelData saved;
+            using (Stream stream = File.OpenRead(file))
+                saved = LevelData.Load(stream);
+            Assert.Equal((lair.XIndex, lair.YIndex), (saved.Lair.X, saved.Lair.Y));
+            Assert.NotEmpty(saved.SeekerSpawnPoints);
+
+            host.ClaimPlayer();
+            host.Choose(host.MainMenu, "Level Editor");
+            host.Choose(host.MainMenu, "Delete");
+            host.Choose(host.MainMenu, name);
+            host.Choose(host.MainMenu, "Yes");
+            host.Until(() => !File.Exists(file));
+        }
+
+        void Tool(string tool)
+        {
+            host.Press(Keys.Enter);
+            if (!host.Labels(host.EditorMenu).Any(l => l.Text.ToString() == tool))
+                host.Choose(host.EditorMenu, "Tools");
+            host.Choose(host.EditorMenu, tool);
+        }
+
+        [Fact]
         public void Job10_ACompletedLevelGoesOnToTheLevelItNames()
         {
             host.MainMenu(paid: true);
