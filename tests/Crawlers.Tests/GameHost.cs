@@ -26,17 +26,25 @@ namespace Crawlers.Tests
         {
             StorageDevice.RootPath = Path.Combine(Path.GetTempPath(), "ALightStartTests", Guid.NewGuid().ToString());
             var ready = new ManualResetEventSlim();
-            thread = new Thread(() =>
+            // MonoGame takes the thread of the first game for all its graphics work, so every
+            // game of the test run is run on that one thread, in turn.
+            GameThread.Add(() =>
             {
-                using (World = new GameWorld())
+                try
                 {
-                    World.Components.Add(new KeyboardGamePad(World));
-                    World.Components.Add(new Driver(this));
-                    ready.Set();
-                    World.Run();
+                    using (World = new GameWorld())
+                    {
+                        World.Components.Add(new KeyboardGamePad(World));
+                        World.Components.Add(new Driver(this));
+                        ready.Set();
+                        World.Run();
+                    }
+                }
+                finally
+                {
+                    ended.Set();
                 }
             });
-            thread.Start();
             ready.Wait();
             Until(() => State == GameWorld.GameState.MainMenu && !World.IsChangingState());
         }
@@ -64,7 +72,7 @@ namespace Crawlers.Tests
                 catch (Exception e) { error = e; }
                 done.Set();
             });
-            if (!done.Wait(TimeSpan.FromSeconds(60)))
+            if (WaitHandle.WaitAny(new[] { done.WaitHandle, ended.WaitHandle }, TimeSpan.FromSeconds(60)) == WaitHandle.WaitTimeout)
                 throw new TimeoutException("The game stopped updating.");
             if (error != null)
                 throw new Exception("On the game's thread", error);
@@ -139,11 +147,23 @@ namespace Crawlers.Tests
             get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
         }
 
+        /// <summary>Whether the game's thread has ended, waiting a while for it.</summary>
+        public bool Ended() { return ended.Wait(TimeSpan.FromSeconds(30)); }
+
+        /// <summary>
+        /// Leaves through the main menu's Exit, as a player does, and fails the run when that does
+        /// not end the game (job 1: the menu's Exit ends the process cleanly).
+        /// </summary>
         public void Dispose()
         {
-            Do(() => World.Exit());
-            thread.Join(TimeSpan.FromSeconds(30));
+            if (!ended.IsSet)
+            {
+                this.MainMenu(paid: false);
+                this.Choose(this.MainMenu, "Exit");
+            }
             Purchase(false);
+            if (!Ended())
+                throw new Exception("The main menu's Exit did not end the game.");
         }
 
         /// <summary>Takes one piece of work a drawn frame, so that each sees the input pumped since the last.</summary>
@@ -161,7 +181,16 @@ namespace Crawlers.Tests
             readonly GameHost host;
         }
 
-        readonly Thread thread;
+        readonly ManualResetEventSlim ended = new ManualResetEventSlim();
+
+        static readonly BlockingCollection<Action> GameThread = StartGameThread();
+
+        static BlockingCollection<Action> StartGameThread()
+        {
+            var games = new BlockingCollection<Action>();
+            new Thread(() => { foreach (Action game in games.GetConsumingEnumerable()) game(); }) { IsBackground = true }.Start();
+            return games;
+        }
         readonly ConcurrentQueue<Action> work = new ConcurrentQueue<Action>();
     }
 

@@ -113,6 +113,64 @@ namespace Crawlers.Tests
         }
 
         [Fact]
+        public void Job5_ASeekerKillsThePlayerTheQueenRevivesForARisingCostThenFails()
+        {
+            host.MainMenu(paid: true);
+            SaveUserLevel("Seeker", "", level =>
+            {
+                for (int x = 6; x <= 14; x++)
+                    for (int y = 12; y <= 14; y++)
+                        level.Grid[x, y].State = GridData.CellData.CellState.Empty;
+                level.SeekerSpawnPoints.Add(new CellIndexData(14, 14));
+                level.MaxSeekers = 1;
+            });
+            GameGameStateObject game = Play("Seeker");
+            host.Do(() => game.Queen.PowerConsumed = 2);
+            host.Press(Keys.S, 3);
+
+            host.Until(() => game.Player.State == DungeonCrawler.CrawlerState.Dead, 120);
+            host.Until(() => game.Player.State != DungeonCrawler.CrawlerState.Dead);
+            Assert.Equal(1, game.Queen.PowerConsumed);
+            Assert.Equal(2, host.Do(() => GameHost.Field<int>(game, "playerReviveCost")));
+
+            host.Do(() => game.KillPlayer());
+            LevelEndScreenShown(game);
+            Assert.False(GameHost.Field<Crawlers.UI.LevelEndScreen>(game, "levelEndScreen").Completed);
+        }
+
+        [Fact]
+        public void Job5_WaterFloodsEachSecondAndTakingTheEnergyFailsTheLevel()
+        {
+            host.MainMenu(paid: true);
+            SaveUserLevel("Flood", "", level =>
+            {
+                level.Grid[10, 12].State = GridData.CellData.CellState.Earth;
+                level.Grid[3, 3].State = GridData.CellData.CellState.Water;
+                for (int x = 4; x <= 7; x++)
+                    level.Grid[x, 3].State = GridData.CellData.CellState.Empty;
+                level.Grid[8, 3].State = GridData.CellData.CellState.Power;
+            });
+            GameGameStateObject game = Play("Flood");
+
+            host.Until(() => game.WorldGrid[4, 3].State == WorldCell.CellState.Water, 5);
+            Assert.Equal(WorldCell.CellState.Empty, host.Do(() => game.WorldGrid[6, 3].State));
+            host.Until(() => game.WorldGrid[8, 3].State == WorldCell.CellState.Water, 15);
+            LevelEndScreenShown(game);
+            Assert.False(GameHost.Field<Crawlers.UI.LevelEndScreen>(game, "levelEndScreen").Completed);
+        }
+
+        [Fact]
+        public void Job5_WaterDrownsThePlayer()
+        {
+            host.MainMenu(paid: true);
+            SaveUserLevel("Drown", "");
+            GameGameStateObject game = Play("Drown");
+            host.Do(() => game.Queen.PowerConsumed = 1);
+            host.Do(() => game.WorldGrid.SetCellState(game.Player.XIndex, game.Player.YIndex, WorldCell.CellState.Water));
+            host.Until(() => game.Player.State == DungeonCrawler.CrawlerState.Dead, 5);
+        }
+
+        [Fact]
         public void Job6_InGameMenuResumesRestartsAndExits()
         {
             host.MainMenu(paid: true);
@@ -291,7 +349,7 @@ namespace Crawlers.Tests
         }
 
         /// <summary>A small level with one energy cell just below the lair.</summary>
-        void SaveUserLevel(string name, string next)
+        void SaveUserLevel(string name, string next, Action<LevelData> shape = null)
         {
             LevelData level = new LevelData();
             level.Grid = new GridData();
@@ -300,6 +358,8 @@ namespace Crawlers.Tests
             level.PlayerReviveCost = 1;
             level.NextLevelInfo.FilePath = next;
             level.Grid[10, 12].State = GridData.CellData.CellState.Power;
+            if (shape != null)
+                shape(level);
             using (Stream stream = File.Create(Path.Combine(host.StorageFolder, "UserLevels", name + ".lvl")))
                 LevelData.Save(stream, level);
         }
