@@ -1,0 +1,82 @@
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using TorlaVex.Misc.GameTextBox;
+using Xunit;
+
+namespace Crawlers.Tests
+{
+    /// <summary>The rules that the jobs rest on, read in the running game.</summary>
+    [Collection("Game")]
+    public class RuleTests
+    {
+        public RuleTests(GameHost host) { this.host = host; }
+
+        readonly GameHost host;
+
+        [Fact]
+        public void TextBoxPagesWrapToTheirWidthAndRevealLineByLine()
+        {
+            host.Do(() =>
+            {
+                PageBuilder builder = new PageBuilder { Font = host.World.Fonts["TextBox"] };
+                builder.AddText("Hold A and a direction to dig through the earth around the queen. ");
+                Page page = builder.BuildPage(300);
+                Assert.True(page.Lines.Count > 1);
+                Assert.All(page.Lines, line => Assert.True(line.Width <= 300));
+                Assert.False(page.AllLinesShown());
+                page.ShowAllLines();
+                Assert.True(page.AllLinesShown());
+            });
+        }
+
+        [Fact]
+        public void LevelNamesTakeLettersAndDigitsAndNoNameInUse()
+        {
+            host.MainMenu(paid: true);
+            host.Do(() => System.IO.File.WriteAllBytes(System.IO.Path.Combine(host.StorageFolder, "UserLevels", "Taken.lvl"), new byte[0]));
+            object menu = host.Do(() => GameHost.Field<object>(host.StateObject<MainMenuGameStateObject>(GameWorld.GameState.MainMenu), "mainMenu"));
+            MethodInfo validate = menu.GetType().GetMethod("ValidateLevelName", BindingFlags.Instance | BindingFlags.NonPublic);
+            int Validate(string name) => host.Do(() => (int)validate.Invoke(menu, new object[] { name, host.World.Fonts["Menu"], null }));
+            Assert.Equal(1, Validate("Cave2"));
+            Assert.Equal(-1, Validate("Taken"));
+            Assert.Equal(-2, Validate("My Cave"));
+            Assert.Equal(-2, Validate("Cave!"));
+        }
+
+        [Fact]
+        public void GeneratedLevelsPutEveryEnergyCellWithinReach()
+        {
+            host.MainMenu(paid: true);
+            host.Do(() => host.World.ShowGame());
+            host.Until(() => host.World.IsChangingState());
+            host.WaitForState(GameWorld.GameState.Game);
+            GameGameStateObject game = host.StateObject<GameGameStateObject>(GameWorld.GameState.Game);
+            WorldGenerator.DungeonStats stats = host.Do(() => WorldGenerator.GenerateDungeon(host.World, game));
+            Assert.True(stats.PowerCells > 0);
+            Assert.Equal(stats.PowerCells, stats.ReachablePowerCells);
+        }
+
+        [Fact]
+        public void EveryCuePlaysIn3DAndTakesItsVariables()
+        {
+            host.Do(() =>
+            {
+                foreach (string name in new[] { "MenuSelect", "MenuMove", "Digging", "Collecting", "CollectionComplete", "Building",
+                    "PlayerDeath", "QueenAmbient", "QueenDeath", "SeekerAmbient", "SeekerDeath", "Growl", "LevelComplete",
+                    "LevelFailed", "SeekingLight_BassLine", "SeekingLight_Strings", "SeekingLight_Drone" })
+                {
+                    Cue cue = host.World.SoundSystem.GetCue(name);
+                    host.World.SoundSystem.PlayCue(ref cue, new Vector3(40, 0, 40));
+                    Assert.True(cue.IsPlaying, name);
+                }
+                Cue growl = host.World.SoundSystem.GetCue("Growl");
+                growl.SetVariable("Pitch", 20);
+                Assert.Equal(20, growl.GetVariable("Pitch"));
+                Cue drone = host.World.SoundSystem.GetCue("SeekingLight_Drone");
+                drone.SetVariable("CueVolume", 50);
+                Assert.Equal(50, drone.GetVariable("CueVolume"));
+            });
+        }
+    }
+}
