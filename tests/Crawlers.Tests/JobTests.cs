@@ -65,7 +65,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job4_QuickPlayGeneratesALevelAndCountsTheTrialPlays()
+        public void Job4_TrialQuickPlayGeneratesALevelCountsThePlaysAndEndsOnThePurchasePage()
         {
             host.MainMenu(paid: false);
             int before = QuickPlays();
@@ -77,6 +77,16 @@ namespace Crawlers.Tests
             Assert.True(power > 0);
             Assert.Equal(power, game.TargetPower);
             Assert.Equal(before + 1, QuickPlays());
+
+            var output = new StringWriter();
+            Console.SetOut(output);
+            host.Do(() => { game.Queen.PowerConsumed = game.TargetPower; game.QueenConsumedPower(); });
+            LevelEndScreenShown(game);
+            host.Press(Keys.Space);
+            host.Press(Keys.Space);
+            Assert.Contains("Please sign in with a Live Enabled account to purchase.", output.ToString());
+            host.Press(Keys.Back);
+            host.WaitForState(GameWorld.GameState.MainMenu);
 
             QuickPlays(2);
             host.MainMenu(paid: false);

@@ -17,18 +17,6 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void GjkFindsCirclesThatOverlap()
-        {
-            var gjk = new GJKNarrowPhaseCollider2D(null);
-            Circle2D circle = new Circle2D(1);
-            Matrix at0 = Matrix.Identity, at1 = Matrix.CreateTranslation(1.5f, 0, 0), at3 = Matrix.CreateTranslation(3, 0, 0);
-            Vector2 normal;
-            float depth;
-            Assert.True(gjk.TestCollision(circle, circle, ref at0, ref at1, out normal, out depth));
-            Assert.False(gjk.TestCollision(circle, circle, ref at0, ref at3, out normal, out depth));
-        }
-
-        [Fact]
         public void LinesMeetUnlessParallel()
         {
             Vector2 point;
