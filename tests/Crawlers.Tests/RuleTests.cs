@@ -15,6 +15,31 @@ namespace Crawlers.Tests
         readonly GameHost host;
 
         [Fact]
+        public void AStateChangeFadesOutLoadsAndFadesInWithTheStateFollowing()
+        {
+            host.MainMenu(paid: false);
+            var manager = host.Do(() => GameHost.Field<TorlaVex.GameState.GameStateManager>(host.World, "gameStateManager"));
+            host.Do(() => host.World.ShowGame());
+            var seen = new System.Collections.Generic.List<(TorlaVex.GameState.GameStateManager.ChangePhase, GameWorld.GameState)>();
+            host.Until(() =>
+            {
+                var now = (manager.Phase, host.State);
+                if (seen.Count == 0 || !seen[seen.Count - 1].Equals(now))
+                    seen.Add(now);
+                return !manager.Active;
+            });
+            Assert.Equal(new[]
+            {
+                (TorlaVex.GameState.GameStateManager.ChangePhase.Transition1In, GameWorld.GameState.MainMenu),
+                (TorlaVex.GameState.GameStateManager.ChangePhase.Transition1Out, GameWorld.GameState.MainMenu),
+                (TorlaVex.GameState.GameStateManager.ChangePhase.Loading, GameWorld.GameState.MainMenu),
+                (TorlaVex.GameState.GameStateManager.ChangePhase.Transition2In, GameWorld.GameState.MainMenu),
+                (TorlaVex.GameState.GameStateManager.ChangePhase.Transition2Out, GameWorld.GameState.Game),
+                (TorlaVex.GameState.GameStateManager.ChangePhase.InActive, GameWorld.GameState.Game),
+            }, seen);
+        }
+
+        [Fact]
         public void TextBoxPagesWrapToTheirWidthAndRevealLineByLine()
         {
             host.Do(() =>
