@@ -350,6 +350,8 @@ namespace Crawlers.Tests
             host.Do(() => host.World.ShowGame(host.World.LevelManager.GetUserLevelLocation(level), false));
             host.Until(() => host.World.IsChangingState());
             host.WaitForState(GameWorld.GameState.Game);
+            // The player's controls come on when the level's start set piece ends.
+            host.Until(() => !host.World.IsSetPieceActive("LevelStart"));
             return host.StateObject<GameGameStateObject>(GameWorld.GameState.Game);
         }
 
