@@ -63,13 +63,18 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void EveryActionAndEventKindSurvivesASave()
+        public void ASavedLevelLoadsBackWithEveryActionAndEventKind()
         {
             LevelData level = new LevelData();
             level.Grid = new GridData();
-            level.Grid.SetupNewGrid(4, 4, State.Earth);
+            level.Grid.SetupNewGrid(6, 4, State.Earth);
+            level.Grid[2, 3].State = State.Power;
             level.Lair = new CellIndexData(1, 1);
-            level.NextLevelInfo.FilePath = "";
+            level.RequiredPower = 5;
+            level.PlayerReviveCost = 2;
+            level.MaxSeekers = 3;
+            level.SeekerSpawnPoints.Add(new CellIndexData(5, 3));
+            level.NextLevelInfo.FilePath = "Spiral";
             TextBoxActionData text = new TextBoxActionData();
             text.AddPage(new TextBoxActionData.Page("one"));
             text[5] = new TextBoxActionData.Page("two");
@@ -87,6 +92,13 @@ namespace Crawlers.Tests
             stream.Position = 0;
             LevelData loaded = LevelData.Load(stream);
 
+            Assert.Equal((byte)6, loaded.Grid.Width);
+            Assert.Equal(State.Power, loaded.Grid[2, 3].State);
+            Assert.Equal(State.Earth, loaded.Grid[3, 2].State);
+            Assert.Equal((1, 1), (loaded.Lair.X, loaded.Lair.Y));
+            Assert.Equal(new byte[] { 5, 2, 3 }, new[] { loaded.RequiredPower, loaded.PlayerReviveCost, loaded.MaxSeekers });
+            Assert.Equal((byte)5, loaded.SeekerSpawnPoints[0].X);
+            Assert.Equal("Spiral", loaded.NextLevelInfo.FilePath);
             Assert.Equal("out", ((ConsoleOutputActionData)loaded.Actions[0]).Output);
             TextBoxActionData pages = (TextBoxActionData)loaded.Actions[1];
             Assert.Equal(2, pages.Count);
