@@ -333,8 +333,8 @@ namespace Crawlers
         {
             float timeStep = (float)gameTime.ElapsedGameTime.TotalSeconds;
             // While a change is running, the scene is only rendered while the outgoing state fades
-            // out (Transition1In) and the incoming one fades in (Transition2Out). In every other phase the state is not drawn, so only the loading text or
-            // GUI and the overlay appear.
+            // out (Transition1In) and the incoming one fades in (Transition2Out). In every other
+            // phase the state is not drawn, so only the loading text or GUI and the overlay appear.
             if (gameStateManager.Active &&
                 gameStateManager.Phase != GameStateManager.ChangePhase.Transition1In &&
                 gameStateManager.Phase != GameStateManager.ChangePhase.Transition2Out)
