@@ -29,7 +29,7 @@ namespace Crawlers
 
             // PreserveContents keeps earlier cells when the target is set again, so the map need
             // not be redrawn in full each frame.
-            this.mapRenderTarget = new RenderTarget2D(world.GraphicsDevice, mapWidth, mapHeight, false, SurfaceFormat.Color, DepthFormat.None, 1, RenderTargetUsage.PreserveContents);
+            this.mapRenderTarget = new RenderTarget2D(world.GraphicsDevice, mapWidth, mapHeight, false, SurfaceFormat.Color, DepthFormat.None, 0, RenderTargetUsage.PreserveContents);
             // Anchored 5 pixels in from the top-right of the title-safe rectangle, e.g. a safe
             // right edge of 1200 puts the map at x = 1200 - 205 = 995.
             this.drawRegion = new Rectangle(titleSafe.Right - (mapWidth + 5), titleSafe.Top + 5, mapWidth, mapHeight);

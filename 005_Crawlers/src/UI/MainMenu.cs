@@ -1060,9 +1060,9 @@ namespace Crawlers.UI
             titleLabel.Width = world.ScreenRect.Width / 2;
             titleLabel.Height = world.ScreenRect.Height / 10;
 
-            menu.AddBackgroundControl(LEVEL_EDITOR_DELETE_MENU, titleLabel);
-
             menu.AddSubMenu(LEVEL_EDITOR_DELETE_MENU);
+
+            menu.AddBackgroundControl(LEVEL_EDITOR_DELETE_MENU, titleLabel);
         }
 
         private void PopulateLevelEditorDeleteMenu()
