@@ -1,9 +1,8 @@
 // Stand-in for XNA's Microsoft.Xna.Framework.GamerServices (the Xbox Guide, gamer sign-in and the
 // marketplace), which MonoGame does not have. It is a billing and sign-in stand-in: the game is
 // always in trial (unpaid), no gamer is signed in, a message box completes as if its first button
-// were pressed (its title and text go to the standard output), keyboard input completes with the
-// default text, and the Guide is never visible. Completions run on the next update of
-// GamerServicesComponent, as the Guide's did.
+// were pressed (its title and text go to the standard output), and the Guide is never visible.
+// Completions run on the next update of GamerServicesComponent, as the Guide's did.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -50,12 +49,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         public static void ShowMarketplace(PlayerIndex player) { }
-
-        public static IAsyncResult BeginShowKeyboardInput(PlayerIndex player, string title, string description,
-            string defaultText, AsyncCallback callback, object state)
-        {
-            return Queue(defaultText, callback, state);
-        }
 
         public static string EndShowKeyboardInput(IAsyncResult result)
         {

@@ -244,9 +244,16 @@ namespace Crawlers.Tests
             host.MainMenu(paid: true);
             host.Choose(host.MainMenu, "Level Editor");
             host.Choose(host.MainMenu, "Create New");
-            host.Choose(host.MainMenu, "Set Name");
-            host.Until(() => host.MainMenu().CurrentMenu == "LevelEditorNew");
-            string name = host.Do(() => GameHost.Field<string>(GameHost.Field<object>(host.StateObject<MainMenuGameStateObject>(GameWorld.GameState.MainMenu), "mainMenu"), "newLevelName"));
+            SaveUserLevel("Taken", "");
+            NameLevel("my cave");
+            Assert.Equal("Invalid characters in level name", NewMenuLabel("labelError").Text.ToString());
+            Assert.Equal("Name: NewLevel", NewMenuLabel("labelName").Text.ToString());
+            NameLevel("Taken");
+            Assert.Equal("Level with name already exists", NewMenuLabel("labelError").Text.ToString());
+            Assert.False(NewMenuLabel("labelConfirm").Enabled);
+            string name = "Cave2";
+            NameLevel(name);
+            Assert.Equal("Name: Cave2", NewMenuLabel("labelName").Text.ToString());
             host.Choose(host.MainMenu, "Confirm");
             host.WaitForState(GameWorld.GameState.LevelEditor);
 
@@ -255,6 +262,7 @@ namespace Crawlers.Tests
             Func<WorldCell> cursor = () => editor.WorldGrid.GetCell(GameHost.Field<DungeonCamera>(editor, "camera").CameraPosition);
             host.Press(Keys.Space);
             Assert.Equal(WorldCell.CellState.Empty, host.Do(() => cursor().State));
+            Assert.Equal(host.Do(() => CellColour(editor.WorldGrid, cursor())), host.Do(() => MinimapPixel(GameHost.Field<MapView>(editor, "mapView"), cursor())));
             host.Press(Keys.Back);
             Assert.Equal(WorldCell.CellState.Earth, host.Do(() => cursor().State));
             int earth = host.Do(() => editor.WorldGrid.GetCellsOfType(WorldCell.CellState.Earth));
@@ -319,6 +327,41 @@ namespace Crawlers.Tests
             host.Choose(host.MainMenu, name);
             host.Choose(host.MainMenu, "Yes");
             host.Until(() => !File.Exists(file));
+        }
+
+        /// <summary>Set Name, then types the name as a player does and Enter.</summary>
+        void NameLevel(string name)
+        {
+            host.Choose(host.MainMenu, "Set Name");
+            host.Until(() => host.World.TextInput.Active);
+            while (host.Do(() => host.World.TextInput.Line.Length) > 0)
+                host.Press(Keys.Back);
+            foreach (char c in name)
+            {
+                if (char.IsUpper(c))
+                    host.Hold(Keys.LeftShift);
+                host.Press((Keys)char.ToUpperInvariant(c));
+                host.Release(Keys.LeftShift);
+            }
+            host.Press(Keys.Enter);
+            host.Until(() => host.MainMenu().CurrentMenu == "LevelEditorNew");
+        }
+
+        TalteNia.LabelControl NewMenuLabel(string label)
+        {
+            return host.Do(() => GameHost.Field<TalteNia.LabelControl>(GameHost.Field<object>(host.StateObject<MainMenuGameStateObject>(GameWorld.GameState.MainMenu), "mainMenu"), "levelEditorNewMenu_" + label));
+        }
+
+        static Microsoft.Xna.Framework.Color CellColour(WorldGrid grid, WorldCell cell)
+        {
+            return (Microsoft.Xna.Framework.Color)typeof(WorldGrid).GetMethod("GetCellColour", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(grid, new object[] { cell });
+        }
+
+        static Microsoft.Xna.Framework.Color MinimapPixel(MapView map, WorldCell cell)
+        {
+            var pixel = new Microsoft.Xna.Framework.Color[1];
+            map.MapRenderTarget.GetData(0, new Microsoft.Xna.Framework.Rectangle(cell.XIndex * map.CellWidth, cell.YIndex * map.CellHeight, 1, 1), pixel, 0, 1);
+            return pixel[0];
         }
 
         void Tool(string tool)

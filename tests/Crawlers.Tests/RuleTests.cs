@@ -1,4 +1,3 @@
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using TorlaVex.Misc.GameTextBox;
@@ -53,20 +52,6 @@ namespace Crawlers.Tests
                 page.ShowAllLines();
                 Assert.True(page.AllLinesShown());
             });
-        }
-
-        [Fact]
-        public void LevelNamesTakeLettersAndDigitsAndNoNameInUse()
-        {
-            host.MainMenu(paid: true);
-            host.Do(() => System.IO.File.WriteAllBytes(System.IO.Path.Combine(host.StorageFolder, "UserLevels", "Taken.lvl"), new byte[0]));
-            object menu = host.Do(() => GameHost.Field<object>(host.StateObject<MainMenuGameStateObject>(GameWorld.GameState.MainMenu), "mainMenu"));
-            MethodInfo validate = menu.GetType().GetMethod("ValidateLevelName", BindingFlags.Instance | BindingFlags.NonPublic);
-            int Validate(string name) => host.Do(() => (int)validate.Invoke(menu, new object[] { name, host.World.Fonts["Menu"], null }));
-            Assert.Equal(1, Validate("Cave2"));
-            Assert.Equal(-1, Validate("Taken"));
-            Assert.Equal(-2, Validate("My Cave"));
-            Assert.Equal(-2, Validate("Cave!"));
         }
 
         [Fact]

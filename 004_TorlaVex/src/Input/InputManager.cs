@@ -106,9 +106,12 @@ namespace TorlaVex.Input
             if (instance == null)
                 return;
 
-            //Shows the keyboard to the player specified with the following settings
-            AsyncCallback keyboardCallback = new AsyncCallback(instance.KeyboardCallback);
-            instance.keyboardRequest = Guide.BeginShowKeyboardInput(GetPlayerIndex(player), title, description, defaultText, keyboardCallback, callback);
+            // The game's own text input takes the line, starting from the default text; Enter
+            // hands it to KeyboardCallback(string), which passes it on to the caller's callback.
+            instance.game.TextInput.Line = defaultText;
+            instance.game.TextInput.Callback = instance.KeyboardCallback;
+            instance.keyboardCallback = callback;
+            instance.game.TextInput.Active = true;
         }
 
         public static bool IsKeyboardShown()
