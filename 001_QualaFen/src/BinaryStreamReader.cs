@@ -25,7 +25,10 @@ namespace QualaFen
 
 		public byte ReadByte()
 		{
-			return (byte)stream.ReadByte();
+			int value = stream.ReadByte();
+			if (value < 0)
+				throw new EndOfStreamException();
+			return (byte)value;
 		}
 
 		public byte[] ReadBytes(int count)

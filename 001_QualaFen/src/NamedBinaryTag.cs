@@ -9,7 +9,7 @@ namespace QualaFen
 		public static TagCompound Load(Stream stream)
 		{
 			TagCompound root = null;
-			BinaryStreamReader reader = new BinaryStreamReader(stream);
+			BinaryStreamReader reader = new BinaryStreamReader(stream) { BigEndian = true };
 			byte tagType = reader.ReadByte();
 			if (tagType != TagCompound.TAG_TYPE)
 			{
@@ -23,40 +23,42 @@ namespace QualaFen
 
 	public class NamedTag
 	{
-		public NamedTag(BinaryStreamReader reader)
+		public NamedTag(BinaryStreamReader reader, bool named = true)
 		{
+			if (!named)
+				return;
 			short nameLength = reader.ReadShort();
 			Name = reader.ReadString(nameLength);
 		}				  
 		public byte TagType { get; private set; }
 		public string Name { get; set; }
 
-		public static NamedTag ReadNamedTag(BinaryStreamReader reader, byte tagType)
+		public static NamedTag ReadNamedTag(BinaryStreamReader reader, byte tagType, bool named = true)
 		{
 			switch (tagType)
 			{
 				case 0:
 					return null;
 				case TagByte.TAG_TYPE:
-					return new TagByte(reader);
+					return new TagByte(reader, named);
 				case TagShort.TAG_TYPE:
-					return new TagShort(reader);	
+					return new TagShort(reader, named);	
 				case TagInt.TAG_TYPE:
-					return new TagInt(reader);
+					return new TagInt(reader, named);
 				case TagLong.TAG_TYPE:
-					return new TagLong(reader);	
+					return new TagLong(reader, named);	
 				case TagFloat.TAG_TYPE:
-					return new TagFloat(reader);
+					return new TagFloat(reader, named);
 				case TagDouble.TAG_TYPE:
-					return new TagDouble(reader);	
+					return new TagDouble(reader, named);	
 				case TagByteArray.TAG_TYPE:
-					return new TagByteArray(reader);
+					return new TagByteArray(reader, named);
 				case TagString.TAG_TYPE:
-					return new TagString(reader);	
+					return new TagString(reader, named);	
 				case TagList.TAG_TYPE:
-					return new TagList(reader);
+					return new TagList(reader, named);
 				case TagCompound.TAG_TYPE:
-					return new TagCompound(reader);
+					return new TagCompound(reader, named);
 					
 			}
 			throw new FormatException("Unrecognised  tag type "+tagType);
@@ -66,7 +68,7 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x01;
 
-		public TagByte(BinaryStreamReader reader) : base(reader)
+		public TagByte(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			Value = reader.ReadByte();
 		}
@@ -77,7 +79,7 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x02;
 
-		public TagShort(BinaryStreamReader reader) : base(reader)
+		public TagShort(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			Value = reader.ReadShort();
 		}
@@ -88,7 +90,7 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x03;
 
-		public TagInt(BinaryStreamReader reader) : base(reader)
+		public TagInt(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			Value = reader.ReadInt();
 		}
@@ -99,7 +101,7 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x04;
 
-		public TagLong(BinaryStreamReader reader) : base(reader)
+		public TagLong(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			Value = reader.ReadLong();
 		}
@@ -110,7 +112,7 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x05;
 
-		public TagFloat(BinaryStreamReader reader) : base(reader)
+		public TagFloat(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			Value = reader.ReadFloat();
 		}
@@ -121,7 +123,7 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x06;
 
-		public TagDouble(BinaryStreamReader reader) : base(reader)
+		public TagDouble(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			Value = reader.ReadDouble();
 		}
@@ -132,7 +134,7 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x07;
 
-		public TagByteArray(BinaryStreamReader reader) : base(reader)
+		public TagByteArray(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			Length = reader.ReadInt();
 			Data = reader.ReadBytes(Length);
@@ -145,12 +147,12 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x08;
 
-		public TagString(BinaryStreamReader reader) : base(reader)
+		public TagString(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
-			Length = new TagShort(reader);
-			Value = reader.ReadString(Length.Value);
+			Length = reader.ReadShort();
+			Value = reader.ReadString(Length);
 		}
-		public TagShort Length { get; private set; }
+		public short Length { get; private set; }
 		public string Value { get; private set; }
 	}
 
@@ -158,14 +160,14 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x09;
 
-		public TagList(BinaryStreamReader reader) : base(reader)
+		public TagList(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			TagID = reader.ReadByte();
 			Length = reader.ReadInt();
 			Tags = new List<NamedTag>();
 			for (int i = 0; i < Length; i++)
 			{
-				Tags.Add(NamedTag.ReadNamedTag(reader, TagID));	
+				Tags.Add(NamedTag.ReadNamedTag(reader, TagID, false));	
 			}
 		}
 		public byte TagID { get; private set;}
@@ -177,7 +179,7 @@ namespace QualaFen
 	{
 		public const byte TAG_TYPE = 0x0A;
 
-		public TagCompound(BinaryStreamReader reader) : base(reader)
+		public TagCompound(BinaryStreamReader reader, bool named = true) : base(reader, named)
 		{
 			Tags = new List<NamedTag>();
 			bool done = false;

@@ -2,7 +2,7 @@ namespace QualaFen
 {
 	public class StringNode : Node
 	{
-		string data;
+		string data = string.Empty;
 
 		public StringNode(ushort id):base(id) { }
 		public StringNode(BinaryStreamReader reader):base(reader) { }

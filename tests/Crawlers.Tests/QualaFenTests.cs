@@ -53,21 +53,25 @@ namespace Crawlers.Tests
         public void NamedBinaryTagsReadACompoundOfTags()
         {
             MemoryStream stream = new MemoryStream();
-            BinaryStreamWriter w = new BinaryStreamWriter(stream);
+            BinaryStreamWriter w = new BinaryStreamWriter(stream) { BigEndian = true };
             void Name(string name) { w.Write((short)name.Length); w.Write(name); }
             w.Write((byte)0x0A); Name("level");
             w.Write((byte)0x03); Name("size"); w.Write(32);
+            w.Write((byte)0x08); Name("title"); Name("Spiral");
             w.Write((byte)0x07); Name("cells"); w.Write(3); w.Write(new byte[] { 1, 2, 3 });
             w.Write((byte)0x09); Name("flags"); w.Write((byte)0x01); w.Write(2);
-            Name(""); w.Write((byte)7); Name(""); w.Write((byte)9);
+            w.Write((byte)7); w.Write((byte)9);
             w.Write((byte)0x0A); Name("lair"); w.Write((byte)0x02); Name("x"); w.Write((short)5); w.Write((byte)0);
             w.Write((byte)0);
             stream.Position = 0;
 
             TagCompound root = NamedBinaryTag.Load(stream);
             Assert.Equal("level", root.Name);
-            Assert.Equal(new[] { "size", "cells", "flags", "lair" }, root.Tags.ConvertAll(t => t.Name));
-            Assert.Single(((TagCompound)root.Tags[3]).Tags);
+            Assert.Equal(new[] { "size", "title", "cells", "flags", "lair" }, root.Tags.ConvertAll(t => t.Name));
+            object Get(NamedTag tag, string property) { return tag.GetType().GetProperty(property).GetValue(tag); }
+            Assert.Equal("Spiral", Get(root.Tags[1], "Value"));
+            Assert.Equal(2, ((System.Collections.IList)Get(root.Tags[3], "Tags")).Count);
+            Assert.Single(((TagCompound)root.Tags[4]).Tags);
 
             Assert.Null(NamedBinaryTag.Load(new MemoryStream(new byte[] { 0x03 })));
             MemoryStream unknown = new MemoryStream(new byte[] { 0x0A, 0, 0, 0x0C, 0, 0 });
