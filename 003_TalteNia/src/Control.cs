@@ -24,7 +24,12 @@ namespace TalteNia
         public Rectangle Bounds
         {
             get { return bounds; }
-            set { bounds = value; }
+            set
+            {
+                position = new Vector2(value.X, value.Y);
+                size = new Vector2(value.Width, value.Height);
+                UpdateBounds();
+            }
         }
 
         public IEnumerable<Control> Controls { get { return controls; } } 

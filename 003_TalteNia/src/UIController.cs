@@ -43,6 +43,11 @@ namespace TalteNia
                 next %= controlsContainer.Count();
             }
 
+            if (!controlsContainer[next].Selectable)
+            {
+                return;
+            }
+
             // Clamped only for the deselect below, so control 0 gets cleared when nothing was
             // selected.
             if (index < 0)
@@ -89,6 +94,11 @@ namespace TalteNia
                 {
                     previous += controlsContainer.Count();
                 }
+            }
+
+            if (!controlsContainer[previous].Selectable)
+            {
+                return;
             }
 
             controlsContainer[index].Selected = false;

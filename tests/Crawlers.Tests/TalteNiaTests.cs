@@ -58,6 +58,11 @@ namespace Crawlers.Tests
 
             menu.SetLayout(new FlowLayout { FlowType = FlowLayout.Flow.Horizontal, X = 0, Y = 0, ColumnHeight = 40 });
             Assert.Equal(new[] { (0, 0), (0, 20), (100, 0) }, labels.ConvertAll(l => ((int)l.X, (int)l.Y)));
+
+            LabelControl placed = new LabelControl { Bounds = new Microsoft.Xna.Framework.Rectangle(10, 20, 30, 40) };
+            placed.Width = 50;
+            Assert.Equal(new Microsoft.Xna.Framework.Rectangle(10, 20, 50, 40), placed.Bounds);
+            Assert.Equal((10, 20), ((int)placed.X, (int)placed.Y));
         }
     }
 }
