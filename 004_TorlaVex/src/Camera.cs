@@ -39,8 +39,8 @@ namespace TorlaVex
 		}
 
 		/// <summary>
-		/// World is assigned only here, so GetScreenRay depends on Update having run once after a
-		/// view change.
+		/// The view and World are rebuilt only here, so GetScreenRay depends on Update having run
+		/// once after a view change.
 		/// </summary>
 		public override void Update(GameTime gameTime)
 		{
@@ -81,7 +81,9 @@ namespace TorlaVex
 		{
 			// Direction and up turn about the same axis so that the angle between them is
 			// preserved.
-			Vector3 toAxis = Vector3.Cross(cameraUp, cameraDirection);
+			// Normalized so the rotation only turns, even when up and direction are not at right
+			// angles.
+			Vector3 toAxis = Vector3.Normalize(Vector3.Cross(cameraUp, cameraDirection));
 
 			cameraDirection = Vector3.Transform(cameraDirection, Matrix.CreateFromAxisAngle(toAxis, pitch));
 			cameraUp = Vector3.Transform(cameraUp, Matrix.CreateFromAxisAngle(toAxis, pitch));
@@ -115,7 +117,8 @@ namespace TorlaVex
 		public void SetCameraTargetDistance(Vector3 target, float distance)
 		{
 			SetCameraTarget(target);
-			cameraPosition = cameraDirection * distance;
+			// The camera stands distance back from the target, looking at it.
+			cameraPosition = target - cameraDirection * distance;
 		}
 
 		public void SetCameraUp(Vector3 up)
@@ -156,10 +159,11 @@ namespace TorlaVex
 			viewport = Game.GraphicsDevice.Viewport;
 			// Depth 0 unprojects to the near plane and depth 1 to the far plane; their normalized
 			// difference is the pick direction.
-			worldMousePosition = viewport.Unproject(new Vector3(x, y, 0), Projection, View, World);
+			// The identity world matrix gives the ray in world space.
+			worldMousePosition = viewport.Unproject(new Vector3(x, y, 0), Projection, View, Matrix.Identity);
 
 			//compute the point on the far plane
-			Vector3 farWorldMousePosition = Game.GraphicsDevice.Viewport.Unproject(new Vector3(x, y, 1), Projection, View, World);
+			Vector3 farWorldMousePosition = Game.GraphicsDevice.Viewport.Unproject(new Vector3(x, y, 1), Projection, View, Matrix.Identity);
 
 			return Vector3.Normalize((farWorldMousePosition - worldMousePosition));
 		}

@@ -62,10 +62,8 @@ namespace TorlaVex
         {
             position -= heightmapPosition;
 
-            // The casts truncate terrainScale. A scale below 1 divides by zero here, and
-            // fractional scales give wrong cell indices.
-            int x = (int)position.X / (int)terrainScale;
-            int z = (int)position.Z / (int)terrainScale;
+            int x = (int)(position.X / terrainScale);
+            int z = (int)(position.Z / terrainScale);
 
             float xNormalized = (position.X % terrainScale) / terrainScale;
             float zNormalized = (position.Z % terrainScale) / terrainScale;

@@ -165,8 +165,10 @@ namespace TorlaVex
 
             foreach (KeyValuePair<string, LoadedAsset> kvp in toUnload)
             {
-                // Each member loses one reference only. An asset loaded three times has its count
-                // go from 3 to 2 here and stays cached.
+                // Each member loses one reference only and leaves the group, so unloading the
+                // group again leaves it alone. An asset loaded three times has its count go from 3
+                // to 2 here and stays cached.
+                kvp.Value.RemoveGroup(group);
                 UnloadAsset(kvp.Key, kvp.Value);
             }
         }

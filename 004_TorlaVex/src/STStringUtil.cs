@@ -74,15 +74,17 @@ namespace TorlaVex
             return retVal;
         }
 
-        public static void SplitIntoLines(string original, SpriteFont font, float maxWidth)
+        public static List<string> SplitIntoLines(string original, SpriteFont font, float maxWidth)
         {
             List<string> lines = new List<string>();
             SplitIntoLines(original, font, maxWidth, ref lines);
+            return lines;
         }
 
         /// <summary>
-        /// Measures tokens one by one and starts a new line when the next token would exceed
-        /// maxWidth. lines is cleared first.
+        /// Measures tokens one by one, with a space between tokens on a line, and starts a new
+        /// line when the next token would exceed maxWidth. A token wider than maxWidth gets a line
+        /// of its own. lines is cleared first.
         /// </summary>
         public static void SplitIntoLines(string original, SpriteFont font, float maxWidth, ref List<string> lines)
         {
@@ -93,15 +95,19 @@ namespace TorlaVex
 
             int i = 0;
             float sw = 0;
-            while (i < tokens.Length && sw < maxWidth)
+            float spaceWidth = font.MeasureString(" ").X;
+            while (i < tokens.Length)
             {
                 Vector2 ssize = font.MeasureString(tokens[i]);
+                float gap = sb.Length > 0 ? spaceWidth : 0;
 
-                if (sw + ssize.X <= maxWidth)
+                if (sw + gap + ssize.X <= maxWidth || sb.Length == 0)
                 {
+                    if (sb.Length > 0)
+                        sb.Append(' ');
                     sb.Append(tokens[i]);
                     i++;
-                    sw += ssize.X;
+                    sw += gap + ssize.X;
                     continue;
                 }
                 else
@@ -153,7 +159,7 @@ namespace TorlaVex
 
             // Cuts output back to the chunks that came before the one that overflowed.
             output.Length = iter;
-            outputWidth = size.X;
+            outputWidth = font.MeasureString(output).X;
         }
 
         /// <summary>

@@ -88,6 +88,13 @@ namespace Crawlers.Tests
 
             Assert.True(search.Complete);
             Assert.False(search.GoalFound);
+
+            string[] shutIn =
+            {
+                ".#..",
+                "#...",
+            };
+            Assert.False(Search(shutIn, 0, 0, 3, 1).Item1.GoalFound);
         }
     }
 }

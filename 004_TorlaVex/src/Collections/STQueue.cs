@@ -84,8 +84,15 @@ namespace TorlaVex.Collections
         
         public void Remove(T item)
         {
-            // Get index of item in List.
-            int itemIndex = elements.IndexOf(item);
+            // Get index of item among the queued elements; an item not in the queue is left alone.
+            int itemIndex = -1;
+            for (int i = 0; i < elementCount && itemIndex < 0; i++)
+            {
+                if (EqualityComparer<T>.Default.Equals(this[i], item))
+                    itemIndex = (queueFront + i) % elements.Count;
+            }
+            if (itemIndex < 0)
+                return;
 
             // Remove item.
             elements[itemIndex] = default(T);

@@ -146,6 +146,7 @@ namespace TorlaVex.Collision
             if(!IntersectRaySlabComponent(rayDirection.Y, rayOrigin.Y, aabbMin.Y, aabbMax.Y, ref tmin, ref tmax)) { return false; }
             if (!IntersectRaySlabComponent(rayDirection.Z, rayOrigin.Z, aabbMin.Z, aabbMax.Z, ref tmin, ref tmax)) { return false; }
 
+            distance = tmin;
             intersectionPoint = rayOrigin + rayDirection * tmin;
             return true;
         }

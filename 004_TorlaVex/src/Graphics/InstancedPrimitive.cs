@@ -51,6 +51,7 @@ namespace TorlaVex.Graphics
             this.VertexStart = copyPrimitive.VertexStart;
             this.PrimitiveCount = copyPrimitive.PrimitiveCount;
             this.PrimitiveType = copyPrimitive.PrimitiveType;
+            this.SharesBuffers = true;
         }
 
         public override void Dispose()
@@ -75,6 +76,10 @@ namespace TorlaVex.Graphics
             copy.VertexStart = this.VertexStart;
             copy.PrimitiveCount = this.PrimitiveCount;
             copy.PrimitiveType = this.PrimitiveType;
+            copy.VertexType = this.VertexType;
+            copy.IndexType = this.IndexType;
+            copy.DataVertexDeclaration = this.DataVertexDeclaration;
+            copy.SharesBuffers = true;
             return copy;
         }
 
@@ -111,8 +116,7 @@ namespace TorlaVex.Graphics
             {
                 EffectPass pass = effect.CurrentTechnique.Passes[i];
                 pass.Apply();
-                // The triangle list type is fixed here, whatever PrimitiveType holds.
-                device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, VertexCount, IndexStart, PrimitiveCount, InstanceData.Count);
+                device.DrawInstancedPrimitives(PrimitiveType, 0, 0, VertexCount, IndexStart, PrimitiveCount, InstanceData.Count);
             }
         }
     }

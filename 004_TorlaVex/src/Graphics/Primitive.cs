@@ -23,6 +23,9 @@ namespace TorlaVex.Graphics {
         /// 
         /// </summary>
         public virtual void Dispose() {
+            // A copy shares its source's buffers, so only the source disposes them.
+            if (SharesBuffers)
+                return;
             if (VertexBuffer != null && !VertexBuffer.IsDisposed)
                 VertexBuffer.Dispose();
             if (IndexBuffer != null && !IndexBuffer.IsDisposed)
@@ -41,6 +44,9 @@ namespace TorlaVex.Graphics {
             copy.VertexStart = this.VertexStart;
             copy.PrimitiveCount = this.PrimitiveCount;
             copy.PrimitiveType = this.PrimitiveType;
+            copy.VertexType = this.VertexType;
+            copy.IndexType = this.IndexType;
+            copy.SharesBuffers = true;
             return copy;
         }
         /// <summary>
@@ -95,5 +101,9 @@ namespace TorlaVex.Graphics {
         /// 
         /// </summary>
         public Type IndexType { get; set; }
+        /// <summary>
+        /// True for a copy, whose vertex and index buffers belong to the primitive it was copied from.
+        /// </summary>
+        protected bool SharesBuffers { get; set; }
     }
 }

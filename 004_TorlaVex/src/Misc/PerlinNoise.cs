@@ -133,12 +133,13 @@ namespace TorlaVex.Misc
                     int ssy = sampleSize * (i / sampleSize);
 
                     float p1 = noise[ssx, ssy];
-                    // When width and height are multiples of sampleSize, these corners are always
-                    // sample points. At the right and bottom edges the modulo wraps them to column
-                    // or row 0.
-                    float p2 = noise[(ssx + sampleSize) % width, ssy];
-                    float p3 = noise[ssx, (ssy + sampleSize) % height];
-                    float p4 = noise[(ssx + sampleSize) % width, (ssy + sampleSize) % height];
+                    // These corners are always sample points. Past the right and bottom edges they
+                    // wrap to column or row 0.
+                    int nextX = ssx + sampleSize < width ? ssx + sampleSize : 0;
+                    int nextY = ssy + sampleSize < height ? ssy + sampleSize : 0;
+                    float p2 = noise[nextX, ssy];
+                    float p3 = noise[ssx, nextY];
+                    float p4 = noise[nextX, nextY];
 
                     float xalpha = (float)(j % sampleSize) / sampleSize;
                     float yalpha = (float)(i % sampleSize) / sampleSize;
@@ -151,6 +152,9 @@ namespace TorlaVex.Misc
 
         public static float PerlinNoise_2DRepeated(float x, float y, float w, float h, float persistence, float octaves, STMaths.InterpolationType interpolationType)
         {
+            // The point is folded into one period, where the blend weights below lie in 0..1.
+            x %= w;
+            y %= h;
 
             float noise1 = PerlinNoise_2D(x, y, persistence, octaves, interpolationType);
             float noise2 = PerlinNoise_2D(x - w, y, persistence, octaves, interpolationType);
@@ -213,7 +217,16 @@ namespace TorlaVex.Misc
             float v4 = SmoothedNoise_2D(wholeXPlusOne, wholeYPlusOne);
 
 
-            // Interpolates along x on both rows, then between the rows along y.
+            // Interpolates along x on both rows, then between the rows along y. Cubic needs one
+            // extra lattice row and column on each side.
+            if (interpolationType == STMaths.InterpolationType.Cubic)
+            {
+                float Row(int row) { return STMaths.CubicInterpolate(SmoothedNoise_2D(wholeX - 1, row), SmoothedNoise_2D(wholeX, row), SmoothedNoise_2D(wholeXPlusOne, row), SmoothedNoise_2D(wholeX + 2, row), fracX); }
+                return STMaths.CubicInterpolate(Row(wholeY - 1), Row(wholeY), Row(wholeYPlusOne), Row(wholeY + 2), fracY);
+            }
+            if (interpolationType == STMaths.InterpolationType.Linear)
+                return STMaths.BilinearInterpolate(v1, v2, v3, v4, fracX, fracY);
+
             float i1 = STMaths.CosineInterpolate(v1, v2, fracX);
             float i2 = STMaths.CosineInterpolate(v3, v4, fracX);
 

@@ -42,8 +42,9 @@ namespace TorlaVex.Misc
 
             vector.Normalize();
 
-            float dot = Vector2.Dot(vector2, vector);
-            // Float rounding after Normalize can push dot just past ±1, and ACos then returns NaN.
+            // Float rounding after Normalize can push dot just past ±1, where ACos returns NaN, so
+            // it is clamped.
+            float dot = MathHelper.Clamp(Vector2.Dot(vector2, vector), -1, 1);
             float rotation = ACos(dot);
             if (vector.Y > 0)
             {
@@ -108,14 +109,19 @@ namespace TorlaVex.Misc
             Vector3 vec = point2 - point1;
             float length = vec.Length();
 
+            // Coincident points give no direction, so there is no rotation.
+            if (length == 0)
+                return Quaternion.Identity;
+
             float rotX, rotY;
 
             rotX = 0;
-            // When X is 0 the yaw stays 0 and the Z component is ignored.
+            // When X is 0 the target lies straight along Z, a quarter turn either way.
             if (vec.X != 0)
                 rotX = (float)Math.Atan(vec.Z / vec.X);
+            else
+                rotX = Math.Sign(vec.Z) * MathHelper.PiOver2;
 
-            // Coincident points give length 0, and the division then gives NaN.
             rotY = -(float)Math.Asin(vec.Y / length);
 
             Vector3 axisX, axisY;

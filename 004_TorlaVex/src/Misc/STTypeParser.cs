@@ -71,7 +71,8 @@ namespace TorlaVex.Misc
 
             if (success)
             {
-                success = float.TryParse(str, out val);
+                // The dot is the decimal point whatever the system's regional settings are.
+                success = float.TryParse(str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val);
             }
             else
             {

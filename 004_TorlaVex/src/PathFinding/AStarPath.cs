@@ -180,9 +180,10 @@ namespace TorlaVex.PathFinding {
                 } else {
                     // If this path is cheaper update the child's parent to be
                     // the current node.
-                    if (childWrapper.Parent != currentNode && currentNode.Cost < childWrapper.Parent.Cost) {
+                    int cost = currentNode.Cost + heuristic(ref childNode, ref currentNode.Node);
+                    if (childWrapper.Parent != currentNode && cost < childWrapper.Cost) {
                         childWrapper.Parent = currentNode;
-                        childWrapper.Cost = currentNode.Cost + heuristic(ref childNode, ref currentNode.Node);
+                        childWrapper.Cost = cost;
                         openNodes.EnsureItemPosition(childNode.NodeID);
                     }
                 }
@@ -194,11 +195,11 @@ namespace TorlaVex.PathFinding {
             if (openNodes.Count > 0)
                 currentNode = nodes[openNodes[0]];
             else {
-                // An empty open list means no route; currentNode keeps the last closed node, so
-                // the checks below still read it.
+                // An empty open list means no route, whatever the last closed node holds.
                 MaxCostReached = false;
                 Complete = true;
                 GoalFound = false;
+                return;
             }
             // A heuristic of zero is taken to mean the goal has been reached.
             if (currentNode.HeuristicValue == 0) {
@@ -210,7 +211,7 @@ namespace TorlaVex.PathFinding {
                 MaxCostReached = true;
                 Complete = true;
             }
-            if (SearchSteps >= MaxSearchSteps) {
+            if (SearchSteps >= MaxSearchSteps && !GoalFound) {
                 MaxCostReached = false;
                 Complete = true;
                 GoalFound = false;

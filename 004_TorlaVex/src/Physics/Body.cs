@@ -218,10 +218,9 @@ namespace TorlaVex.Physics
                 ref this.inverseInertiaTensorWorld,
                 out this.angularVelocity);
 
-            // Calculate orientation update quaternion
-            this.halfOAV = Quaternion.CreateFromYawPitchRoll(
-                this.angularVelocity.X, this.angularVelocity.Y,
-                this.angularVelocity.Z) * this.orientation;
+            // Calculate orientation update quaternion: half of the pure quaternion of the angular
+            // velocity times the orientation.
+            this.halfOAV = new Quaternion(this.angularVelocity, 0) * this.orientation;
             Quaternion.Multiply(ref this.halfOAV, 0.5f, out this.halfOAV);
         }
 

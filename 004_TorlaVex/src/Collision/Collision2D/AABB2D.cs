@@ -107,10 +107,10 @@ namespace TorlaVex.Collision.Collision2D
             Vector2 center = resultAABB.HalfSize;
             center.X = 0;
             center.X += Math.Abs(transform.M11) * originalAABB.HalfSize.X;
-            center.X += Math.Abs(transform.M12) * originalAABB.HalfSize.Y;
+            center.X += Math.Abs(transform.M21) * originalAABB.HalfSize.Y;
 
             center.Y = 0;
-            center.Y += Math.Abs(transform.M21) * originalAABB.HalfSize.X;
+            center.Y += Math.Abs(transform.M12) * originalAABB.HalfSize.X;
             center.Y += Math.Abs(transform.M22) * originalAABB.HalfSize.Y;
 
             resultAABB.HalfSize = center;

@@ -68,6 +68,15 @@ namespace TorlaVex.Collision.Collision2D {
             foreach (var colider in broadPhaseColliders) {
                 colider.Remove(collidable as ICollidable2D);
             }
+            // Its pairs go back to the pool; Reset tells both sides of a live contact that it ended.
+            for (int i = collisionPairs.Count - 1; i >= 0; --i) {
+                var pair = collisionPairs[i];
+                if (pair.Collidable1 == collidable || pair.Collidable2 == collidable) {
+                    collisionPairs.RemoveAt(i);
+                    pair.Reset();
+                    deadPairs.Enqueue(pair);
+                }
+            }
         }
 
         /// <summary>

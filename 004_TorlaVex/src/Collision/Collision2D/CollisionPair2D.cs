@@ -147,6 +147,9 @@ namespace TorlaVex.Collision.Collision2D
             // Check to make sure we're not already seperated
             if (collision)
             {
+                // Cleared first, as in Seperate, so a callback that calls Seperate does nothing.
+                collision = false;
+
                 // Call the seperation functions, in cases that a seperation event needs to called such
                 // as sounds being played
                 collidable1.Seperation(this, collidable2);

@@ -87,8 +87,9 @@ namespace TorlaVex.Collision.Collision2D
             //add the first point into the simplex
             Vector2 dir = new Vector2(diff.X, diff.Y);
             // The first support point is taken along the centre-to-centre offset. If both
-            // translations are equal this direction is zero, and the projection test below is then
-            // 0 <= 0, which reports no overlap.
+            // translations are equal this direction is zero, so any axis is taken instead.
+            if (dir == Vector2.Zero)
+                dir = Vector2.UnitX;
             simplex.AddVertex(Support(shape1, shape2, ref transform1,
                 ref transform2, dir));
 
@@ -174,16 +175,14 @@ namespace TorlaVex.Collision.Collision2D
                 // flip Perp if == v
                 // In 2d if the dot = 0, the perpendicular is already in the backward (v) direction
                 float dot = Vector2.Dot(triple, a0);
-                // This reduces dot to its sign, +1 or -1. When dot is 0 the division gives NaN,
-                // not 0, so the branch below is only reached through the NaN comparison failing;
-                // dir then becomes triple * NaN.
-                dot /= Math.Abs(dot);
                 if (dot == 0.0f)
                 {
                     dir = triple;
                     return false; // not found yet
                 }
 
+                // This reduces dot to its sign, +1 or -1.
+                dot /= Math.Abs(dot);
                 dir = triple*dot;
 
                 return false; // not found yet
@@ -283,7 +282,8 @@ namespace TorlaVex.Collision.Collision2D
             tInverse2.M41 = 0;
             tInverse2.M42 = 0;
 
-            Vector2 localDir = Vector2.Transform(dir, tInverse1);
+            // Shapes such as Circle2D take a unit direction.
+            Vector2 localDir = Vector2.Normalize(Vector2.Transform(dir, tInverse1));
 
             //find the further point in the given direction
             Vector2 p1 = shape1.GetFurthestPoint(ref localDir);
@@ -292,7 +292,7 @@ namespace TorlaVex.Collision.Collision2D
             Vector2.Negate(ref dir, out dir);
             // shape2 is searched along -dir, so the result p1 - p2 is the furthest point of the
             // Minkowski difference A - B along dir.
-            localDir = Vector2.Transform(dir, tInverse2);
+            localDir = Vector2.Normalize(Vector2.Transform(dir, tInverse2));
 
             //find the further point in the oppsite direction
             Vector2 p2 = shape2.GetFurthestPoint(ref localDir);

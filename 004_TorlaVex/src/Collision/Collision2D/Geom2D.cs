@@ -21,13 +21,10 @@ namespace TorlaVex.Collision.Collision2D
 
         #region Constructor
 
-        /// <summary>
-        /// The default constructor leaves originalAABB null, so UpdateAABB needs one of the other
-        /// constructors.
-        /// </summary>
         public Geom2D()
         {
             boundingSphere = new BoundingSphere2D(0.0f);
+            originalAABB = new AABB2D(Vector2.Zero);
             boundingBox = new AABB2D(Vector2.Zero);
         }
 

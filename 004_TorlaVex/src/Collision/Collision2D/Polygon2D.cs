@@ -17,15 +17,14 @@ namespace TorlaVex.Collision.Collision2D
         #region Declarations
 
         /// <summary>
-        /// Edge between two entries of the vertex list; ushort indices limit a hull to 65536 source
-        /// vertices.
+        /// Edge between two entries of the vertex list.
         /// </summary>
         public struct IndexEdge
         {
-            public ushort StartIndex;
-            public ushort EndIndex;
+            public int StartIndex;
+            public int EndIndex;
 
-            public IndexEdge(ushort startIndex, ushort endIndex)
+            public IndexEdge(int startIndex, int endIndex)
             {
                 StartIndex = startIndex;
                 EndIndex = endIndex;
@@ -222,8 +221,8 @@ namespace TorlaVex.Collision.Collision2D
             Vector2.Negate(ref dir, out dir);
             int furthestVertex = Intersections.GetFurthestPoint(this.vertices, availableIndices, ref dir);
 
-            this.edges.Add(new IndexEdge((ushort)furthestPoint,(ushort)furthestVertex));
-            this.edges.Add(new IndexEdge((ushort)furthestVertex, (ushort)furthestPoint));
+            this.edges.Add(new IndexEdge(furthestPoint, furthestVertex));
+            this.edges.Add(new IndexEdge(furthestVertex, furthestPoint));
 
             // Marks used points with -1; this works because availableIndices[i] starts equal to i.
             availableIndices[furthestPoint] = -1;
@@ -254,13 +253,13 @@ namespace TorlaVex.Collision.Collision2D
                     if (furthestVertex >= 0 &&
                         Vector2.Dot(dir, vertices[furthestVertex] - edgeRoot) > 0)
                     {
-                        edges.Add(new IndexEdge((ushort)furthestPoint,(ushort)furthestVertex));
+                        edges.Add(new IndexEdge(furthestPoint, furthestVertex));
 
                         availableIndices[furthestVertex] = -1;
                         furthestPoint = furthestVertex;
                         furthestVertex = edgeToDraw.EndIndex;
 
-                        edges.Add(new IndexEdge((ushort)furthestPoint, (ushort)furthestVertex));
+                        edges.Add(new IndexEdge(furthestPoint, furthestVertex));
 
                         testEdges = true;
 
@@ -309,8 +308,8 @@ namespace TorlaVex.Collision.Collision2D
             {
                 useEdge = edges[j];
                 
-                useEdge.StartIndex = (ushort)indexDict[useEdge.StartIndex];
-                useEdge.EndIndex = (ushort)indexDict[useEdge.EndIndex];
+                useEdge.StartIndex = indexDict[useEdge.StartIndex];
+                useEdge.EndIndex = indexDict[useEdge.EndIndex];
 
                 edges[j] = useEdge;
             }

@@ -71,6 +71,7 @@ namespace TorlaVex.Collision.Collision3D
 
             Enabled = true;
 
+            collidables = new List<ICollidable3D>();
             broadPhaseColliders = new List<IBroadPhaseCollider3D>();
             broadPhaseColliders.Add(new BruteForceCollider3D(game, this));
 
@@ -91,14 +92,28 @@ namespace TorlaVex.Collision.Collision3D
 
         public void Add(ICollidable3D collidable)
         {
+            collidables.Add(collidable);
             foreach (IBroadPhaseCollider3D collider in broadPhaseColliders)
                 collider.Add(collidable);
         }
 
         public void Remove(ICollidable3D collidable)
         {
+            collidables.Remove(collidable);
             foreach (IBroadPhaseCollider3D collider in broadPhaseColliders)
                 collider.Remove(collidable);
+
+            // Its pairs go back to the pool; Reset tells both sides of a live contact that it ended.
+            for (int index = collisionPairs.Count - 1; index >= 0; index--)
+            {
+                CollisionPair3D pair = collisionPairs[index];
+                if (pair.Collidable1 == collidable || pair.Collidable2 == collidable)
+                {
+                    collisionPairs.RemoveAt(index);
+                    pair.Reset();
+                    deadPairs.Enqueue(pair);
+                }
+            }
         }
 
         public void DoCollisions()

@@ -12,12 +12,10 @@ namespace TorlaVex.Collision.Collision3D
         private AABB3D originalAABB;
         private AABB3D boundingBox;
 
-        /// <summary>
-        /// originalAABB is left unset here, so UpdateAABB has no source box after this constructor.
-        /// </summary>
         public Geom3D()
         {
             this.boundingSphere = new BoundingSphere3D(0.0f);
+            this.originalAABB = new AABB3D(Vector3.Zero);
             this.boundingBox = new AABB3D(Vector3.Zero);
         }
 

@@ -152,6 +152,13 @@ namespace TorlaVex.Misc.GameTextBox
                 if (!Active)
                     return;
 
+                // A line with no segments has nothing to reveal and ends at once.
+                if (currentSegmentIndex >= segments.Count)
+                {
+                    Active = false;
+                    return;
+                }
+
                 // Get current line segment.
                 LineSegment segment = segments[currentSegmentIndex];
 
@@ -173,8 +180,6 @@ namespace TorlaVex.Misc.GameTextBox
                 // If it's at the end of the last segment, this line is finished.
                 if (currentSegmentIndex >= segments.Count)
                 {
-                    // A line with no segments becomes inactive on its first Update, without
-                    // indexing, because 0 >= 0.
                     Active = false;
                 }
             }
@@ -248,13 +253,13 @@ namespace TorlaVex.Misc.GameTextBox
             }
 
             /// <summary>
-            /// Width is added to the existing size.X rather than set fresh. Calling this twice
-            /// doubles the width: for example, segments of width 40 and 60 give 100, and a second
-            /// call gives 200. Height is the tallest segment.
+            /// Width is the sum of the segment widths: for example, segments of width 40 and 60
+            /// give 100, however often it is called. Height is the tallest segment.
             /// </summary>
             public void CalculateSize()
             {
                 float height = 0;
+                size.X = 0;
 
                 foreach (LineSegment segment in segments)
                 {
@@ -455,11 +460,13 @@ namespace TorlaVex.Misc.GameTextBox
                 }
 
                 /// <summary>
-                /// Only Active is cleared here. The shown text is not filled in, so after
-                /// Page.ShowAllLines this segment draws whatever had been revealed so far.
+                /// The whole text is shown at once, so after Page.ShowAllLines this segment draws
+                /// complete.
                 /// </summary>
                 public override void Finish()
                 {
+                    currentIndex = length;
+                    UpdateShownText();
                     Active = false;
                 }
 

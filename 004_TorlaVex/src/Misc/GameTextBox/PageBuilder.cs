@@ -117,6 +117,12 @@ namespace TorlaVex.Misc.GameTextBox
                             }
                         }
                     }
+                    else if (current.Count == 0)
+                    {
+                        // A sprite or texture wider than maxWidth cannot be split, so on a line
+                        // with no segments yet it is forced in, as text is.
+                        force = true;
+                    }
 
                     // After a split, segment is the fitting prefix, so this check measures the
                     // shortened text.
