@@ -94,7 +94,14 @@ namespace Crawlers {
 
             int ticks = 0;
             while (ticks < UpdatePerStep && triggeredEntities.Count > 0) {
-                AIEntity entity = triggeredEntities.Dequeue();
+                // Taken under the lock, so a Clear on another thread cannot empty the queue
+                // between the count check and the dequeue.
+                agentLock.Lock();
+                AIEntity entity = triggeredEntities.Count > 0 ? triggeredEntities.Dequeue() : null;
+                agentLock.Unlock();
+                if (entity == null) {
+                    break;
+                }
                 entity.Agent.UpdateAI(entity.TimeSinceUpdate);
                 entity.TimeSinceUpdate -= entity.UpdateRate;
                 ticks++;

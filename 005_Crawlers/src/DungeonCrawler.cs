@@ -345,7 +345,8 @@ namespace Crawlers
                 SetTargetCellTintAmount(0);
 
                 // The cancels run before the state becomes Dead because each one only acts while
-                // the crawler is in its own state. A build in progress is not cancelled here.
+                // the crawler is in its own state.
+                this.CancelBuild();
                 this.CancelCollect();
                 this.CancelDig();
                 this.CancelDrop();
@@ -681,6 +682,11 @@ namespace Crawlers
         {
             if (state == CrawlerState.PickingUp)
             {
+                // The object is free for any crawler to pick up again.
+                if (gameState.WorldGrid.CellHasDungeonObject(targetX, targetY))
+                {
+                    gameState.WorldGrid.PeekDungeonObject(targetX, targetY).InUse = false;
+                }
                 state = CrawlerState.Idle;
             }
         }
@@ -694,7 +700,7 @@ namespace Crawlers
                     DungeonObject obj = gameState.WorldGrid.PeekDungeonObject(x, y);
 
                     // InUse is set straight away so another crawler cannot start picking up the
-                    // same object. CancelPickUp does not clear it.
+                    // same object. CancelPickUp clears it.
                     if (obj.CanBePickedUp() && !obj.InUse)
                     {
                         // Pick-up time scales with the object, e.g. 1 × 2.5 gives 2.5 seconds.

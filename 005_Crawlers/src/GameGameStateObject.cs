@@ -291,7 +291,6 @@ namespace Crawlers
 
             levelLoadFailed = false;
             LevelName = null;
-            levelData = null;
             WorldGrid.Dispose();
             WorldGrid = null;
             player.Dispose();
@@ -326,6 +325,7 @@ namespace Crawlers
                     world.RemoveSetPiece(spd.Key);
             }
             world.StopGameSetPieces();
+            levelData = null;
 
             aiManager = null;
 

@@ -86,9 +86,8 @@ namespace Crawlers
             collectHint.ShowAllLines();
             collectHint.CalculateSize();
             Vector2 size = collectHint.Lines[0].Size;
-            // Centred on a quarter of the first line's width, not a half, one line height above
-            // the safe bottom.
-            collectHintPosition = new Vector2(titleSafe.X + titleSafe.Width / 2 - (size.X / 4.0f), titleSafe.Y + titleSafe.Height - (size.Y));
+            // Centred on the first line, one line height above the safe bottom.
+            collectHintPosition = new Vector2(titleSafe.X + titleSafe.Width / 2 - (size.X / 2.0f), titleSafe.Y + titleSafe.Height - (size.Y));
 
             builder.Clear();
             world.CreateTextBoxPages("Press <X> to drop", ref builder);
@@ -96,7 +95,7 @@ namespace Crawlers
             dropHint.ShowAllLines();
             dropHint.CalculateSize();
             size = dropHint.Lines[0].Size;
-            dropHintPosition = new Vector2(titleSafe.X + titleSafe.Width / 2 - (size.X / 4.0f), titleSafe.Y + titleSafe.Height - (size.Y));
+            dropHintPosition = new Vector2(titleSafe.X + titleSafe.Width / 2 - (size.X / 2.0f), titleSafe.Y + titleSafe.Height - (size.Y));
             builder.Clear();
         }
 

@@ -1162,12 +1162,16 @@ namespace Crawlers
             return textBoxes.Count - 1;
         }
         /// <summary>
-        /// Indices returned by AddTextBox for later boxes shift down by one, and activeTextBox is
-        /// not adjusted, so it may then refer to a different box or to one past the end.
+        /// Indices returned by AddTextBox for later boxes shift down by one. activeTextBox follows
+        /// its box, or becomes -1 when the active box is the one removed.
         /// </summary>
         public void RemoveTextBox(int index)
         {
             textBoxes.RemoveAt(index);
+            if (activeTextBox == index)
+                activeTextBox = -1;
+            else if (activeTextBox > index)
+                activeTextBox--;
         }
         public void RemoveAllTextBoxes()
         {
@@ -1545,8 +1549,8 @@ namespace Crawlers
                 EffectParameterCollection p = effect.Parameters;
                 if (effect is BasicEffect)
                 {
-                    // offset as well
-                    effect.Parameters["WorldViewProj"].SetValue(offset * world * Camera.View * Camera.Projection);
+                    // offset as well, applied after world so the wrap shift is in world space
+                    effect.Parameters["WorldViewProj"].SetValue(world * offset * Camera.View * Camera.Projection);
                 }
                 else
                 {

@@ -291,6 +291,10 @@ namespace Crawlers
             
             seekersToRemove = null;
             seekersToAdd = null;
+            foreach (LevelEditorMarker seeker in seekers)
+            {
+                seeker.Dispose();
+            }
             seekers = null;
 
             // Set pieces registered by the loaded level are removed from the world so they do not
@@ -972,9 +976,8 @@ namespace Crawlers
                         if (args.Length > 1)
                         {
                             ConsoleOutputActionData action = new ConsoleOutputActionData();
-                            // The concatenated output includes every token, the type number in
-                            // args[0] among them.
-                            action.Output = STStringUtil.ConcatenateTokens(args, " ");
+                            // As for a text box, the type token and its separator are dropped.
+                            action.Output = STStringUtil.ConcatenateTokens(args, " ").Substring(2);
                             actionData = action;
                         }
                         break;
@@ -1089,14 +1092,13 @@ namespace Crawlers
                     int i;
                     // Removing an action shifts every later action index down by one, so event
                     // references above the removed index are decremented. For example, deleting
-                    // action 2 turns references 2, 3, 4 into (removed), 2, 3. After a RemoveAt the
-                    // loop still advances i, so the entry that moves into slot i is skipped this
-                    // pass.
+                    // action 2 turns references 2, 3, 4 into (removed), 2, 3. After a RemoveAt, i
+                    // steps back so the entry that moves into slot i is checked too.
                     for (i = 0; i < eventData.ActionIDs.Count; ++i)
                     {
                         if (eventData.ActionIDs[i] == index)
                         {
-                            eventData.ActionIDs.RemoveAt(i);
+                            eventData.ActionIDs.RemoveAt(i--);
                         }
                         else if (eventData.ActionIDs[i] > index)
                         {
@@ -1115,8 +1117,8 @@ namespace Crawlers
             world.Console.Add("<---------------------->");
             world.Console.Add("Action Types:");
 
-            // The numbers printed are a running list position starting at 1, not the enum values
-            // that AddAction expects.
+            // The numbers printed run from 1, which are the enum values that AddAction expects
+            // (BaseAction, 0, is not an action to add).
             world.Console.Add(string.Format("{0}: {1}", ++count, (ActionData.ActionType)ActionData.ActionType.ConsoleOutput));
             world.Console.Add(string.Format("{0}: {1}", ++count, (ActionData.ActionType)ActionData.ActionType.TextBox));
             world.Console.Add(string.Format("{0}: {1}", ++count, (ActionData.ActionType)ActionData.ActionType.ChangeGrid));
@@ -1234,6 +1236,7 @@ namespace Crawlers
             foreach (LevelEditorMarker seeker in seekersToRemove)
             {
                 seekers.Remove(seeker);
+                seeker.Dispose();
             }
             seekersToRemove.Clear();
 
@@ -1307,6 +1310,10 @@ namespace Crawlers
         /// </summary>
         public void ClearSeekerSpawnPoints()
         {
+            foreach (LevelEditorMarker seeker in seekers)
+            {
+                seeker.Dispose();
+            }
             seekers.Clear();
         }
 

@@ -31,6 +31,11 @@ namespace Crawlers {
             world.AddRenderCommand(renderCommand);
         }
 
+        public override void Dispose() {
+            base.Dispose();
+            renderCommand.Dispose();
+        }
+
         public override void Draw2D() {
             base.Draw2D();
         }

@@ -29,11 +29,17 @@ namespace Crawlers
         public void CreateRequiredDirectories()
         {
             world.StorageManager.OpenContainer();
-            if ( !world.StorageManager.DirectoryExists( "UserLevels" ) )
-                world.StorageManager.CreateDirectory( "UserLevels" );
-            if ( !world.StorageManager.DirectoryExists( "Saves" ) )
-                world.StorageManager.CreateDirectory( "Saves" );
-            world.StorageManager.CloseContainer();
+            try
+            {
+                if ( !world.StorageManager.DirectoryExists( "UserLevels" ) )
+                    world.StorageManager.CreateDirectory( "UserLevels" );
+                if ( !world.StorageManager.DirectoryExists( "Saves" ) )
+                    world.StorageManager.CreateDirectory( "Saves" );
+            }
+            finally
+            {
+                world.StorageManager.CloseContainer();
+            }
         }
 
         public string GetUserLevelLocation( string filename )

@@ -184,6 +184,9 @@ namespace Crawlers
                 return;
             }
 
+            // Taken before the index list and primitive count are reset, so the render thread
+            // never uploads a half-built index set.
+            bufferLock.Lock();
             indices.Clear();
 
             firstNode = nodes[0];
@@ -206,7 +209,6 @@ namespace Crawlers
             int dirX = 0;
             int dirY = 0;
 
-            bufferLock.Lock();
             // index always equals i, so l and n are the previous and next nodes. Only the first
             // pathLength nodes are drawn.
             for (int i = 0; i < pathLength && i < nodes.Count; i++)

@@ -101,13 +101,16 @@ namespace Crawlers {
             string filePath = str.Format("{0}\\Saves\\{1}", world.GameTitle, saveName).ToString();
             StorageManager storageManager = world.StorageManager;
             storageManager.OpenContainer();
-            // A missing save leaves the current values untouched instead of failing.
-            if (storageManager.FileExists(filePath)) {
-                using (Stream stream = storageManager.OpenFile(filePath, FileMode.Open)) {
-                    Load(stream);
+            try {
+                // A missing save leaves the current values untouched instead of failing.
+                if (storageManager.FileExists(filePath)) {
+                    using (Stream stream = storageManager.OpenFile(filePath, FileMode.Open)) {
+                        Load(stream);
+                    }
                 }
+            } finally {
+                storageManager.CloseContainer();
             }
-            storageManager.CloseContainer();
         }
 
         /// <summary>

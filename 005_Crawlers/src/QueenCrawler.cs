@@ -230,6 +230,7 @@ namespace Crawlers
                 {
                     queenState = QueenState.Relocating;
                     lairCell = gameState.WorldGrid.GetCell(x, y);
+                    return true;
                 }
                 else
                 {

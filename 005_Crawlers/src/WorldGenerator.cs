@@ -85,12 +85,12 @@ namespace Crawlers
             for (int y = 0; y < grid.Height; y++)
             {
                 grid.SetCellState(3, y, WorldCell.CellState.Empty);
-                grid.SetCellState(grid.Height - 3, y, WorldCell.CellState.Empty);
+                grid.SetCellState(grid.Width - 3, y, WorldCell.CellState.Empty);
             }
             for (int x = 0; x < grid.Width; x++)
             {
                 grid.SetCellState(x, 8, WorldCell.CellState.Empty);
-                grid.SetCellState(x, grid.Width - 3, WorldCell.CellState.Empty);
+                grid.SetCellState(x, grid.Height - 3, WorldCell.CellState.Empty);
             }
 
             FillWorld(ref grid, WorldCell.CellState.Empty);
@@ -139,6 +139,8 @@ namespace Crawlers
                 gameState.RegisterPowerCell(x, y);
             }
 
+            // Again, for the spawn points and earth cells set since the first update.
+            grid.UpdateCellStatus();
         }
 
         /// <summary>
@@ -255,8 +257,10 @@ namespace Crawlers
                             case WorldCell.CellState.Earth:
                                 continue;
                             case WorldCell.CellState.Rock:
+                                rock.Add(cell);
                                 continue;
                             case WorldCell.CellState.Water:
+                                water.Add(cell);
                                 continue;
                             case WorldCell.CellState.Power:
                                 break;
@@ -289,20 +293,25 @@ namespace Crawlers
                 // layout is retried.
                 regenWorld = (float)reachablePowerCells / (float)power.Count >= 0.8f ? regenWorld : false;
 
-                gridController.MaxSeekerNumber = STMaths.RandomInt(1, 4);
-                int seekerSpawnPoints = STMaths.RandomInt(1, 5);
-                for (int i = 0; i < seekerSpawnPoints; i++)
+                // Seekers and their spawn points are placed only in the layout that is kept, the
+                // accepted one or the last one tried.
+                if (regenWorld || iterations > 10)
                 {
-                    x = STMaths.RandomInt(2, grid.Width - 2);
-                    y = STMaths.RandomInt(2, grid.Height - 2);
-                    // Makes a 3x3 Earth patch with an Empty centre as the spawn pocket.
-                    SetAreaState(ref grid, x, y, 1, WorldCell.CellState.Earth);
-                    gridController.WorldGrid.SetCellState(x, y, WorldCell.CellState.Empty);
-                    gridController.AddSeekerSpawnPoint(x, y);
-                }
-                for (int i = 0; i < gridController.MaxSeekerNumber; i++)
-                {
-                    gridController.SpawnSeeker();
+                    gridController.MaxSeekerNumber = STMaths.RandomInt(1, 4);
+                    int seekerSpawnPoints = STMaths.RandomInt(1, 5);
+                    for (int i = 0; i < seekerSpawnPoints; i++)
+                    {
+                        x = STMaths.RandomInt(2, grid.Width - 2);
+                        y = STMaths.RandomInt(2, grid.Height - 2);
+                        // Makes a 3x3 Earth patch with an Empty centre as the spawn pocket.
+                        SetAreaState(ref grid, x, y, 1, WorldCell.CellState.Earth);
+                        gridController.WorldGrid.SetCellState(x, y, WorldCell.CellState.Empty);
+                        gridController.AddSeekerSpawnPoint(x, y);
+                    }
+                    for (int i = 0; i < gridController.MaxSeekerNumber; i++)
+                    {
+                        gridController.SpawnSeeker();
+                    }
                 }
 
                 // Hard cap, so an unlucky map cannot loop forever.
@@ -544,6 +553,8 @@ namespace Crawlers
                     grid.SetCellState(cell.XIndex, cell.YIndex, WorldCell.CellState.Power);
                     gridController.RegisterPowerCell(cell.XIndex, cell.YIndex);
                 }
+                // Every candidate is now power, so none is left for a later placement.
+                validCells.Clear();
             }
             else {
                 for (int l = 0; l < powerCellsRequired; l++)

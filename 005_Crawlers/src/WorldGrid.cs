@@ -1002,6 +1002,9 @@ namespace Crawlers
         /// </summary>
         private void RemoveWater(int x, int y, ref List<WorldCell> cleanedCells)
         {
+            // Indices past an edge wrap round, as GetCell does, before they index the flood queue.
+            WrapIndices(ref x, ref y);
+
             // Get cell.
             WorldCell cell = GetCell(x, y);
 
@@ -1016,8 +1019,9 @@ namespace Crawlers
                 return;
             }
 
-            // Clean off cell.
+            // Clean off cell, and drop it from the flood queue.
             cell.State = WorldCell.CellState.Empty;
+            updateCells[x, y] = null;
             SetCellChanged(x, y);
             UpdateNeighbourOpenStatus(x, y);
             UpdateCellWetStatus(x, y);
@@ -1489,6 +1493,9 @@ namespace Crawlers
         public bool HasPassableLineOfSight(int x1, int y1, int x2, int y2)
         {
             WorldCell lastCell = null;
+            // The previous step's raw indices, compared with the raw x1, y1 so a step across the
+            // grid's wrap is still seen as diagonal.
+            int lastX = 0, lastY = 0;
 
             int dx = Math.Abs(x2 - x1);
             int dy = Math.Abs(y2 - y1);
@@ -1527,16 +1534,16 @@ namespace Crawlers
 
                     if (lastCell != null)
                     {
-                        if (x1 == lastCell.XIndex - 1)
+                        if (x1 == lastX - 1)
                         {
-                            if (y1 == lastCell.YIndex - 1)
+                            if (y1 == lastY - 1)
                             {
                                 if (IsCellPassable(x1 + 1, y1) == false && IsCellPassable(x1, y1 + 1) == false)
                                 {
                                     return false;
                                 }
                             }
-                            else if (y1 == lastCell.YIndex + 1)
+                            else if (y1 == lastY + 1)
                             {
                                 if (IsCellPassable(x1 + 1, y1) == false && IsCellPassable(x1, y1 - 1) == false)
                                 {
@@ -1544,16 +1551,16 @@ namespace Crawlers
                                 }
                             }
                         }
-                        else if (x1 == lastCell.XIndex + 1)
+                        else if (x1 == lastX + 1)
                         {
-                            if (y1 == lastCell.YIndex - 1)
+                            if (y1 == lastY - 1)
                             {
                                 if (IsCellPassable(x1 - 1, y1) == false && IsCellPassable(x1, y1 + 1) == false)
                                 {
                                     return false;
                                 }
                             }
-                            else if (y1 == lastCell.YIndex + 1)
+                            else if (y1 == lastY + 1)
                             {
                                 if (IsCellPassable(x1 - 1, y1) == false && IsCellPassable(x1, y1 - 1) == false)
                                 {
@@ -1564,6 +1571,8 @@ namespace Crawlers
                     }
 
                     lastCell = centreCell;
+                    lastX = x1;
+                    lastY = y1;
                 }
                 else
                 {

@@ -178,14 +178,19 @@ namespace Crawlers.Tests
             host.Do(() => game.Queen.PowerConsumed = 1);
             host.Do(() => game.WorldGrid.SetCellState(game.Player.XIndex, game.Player.YIndex, WorldCell.CellState.Water));
             host.Until(() => game.Player.State == DungeonCrawler.CrawlerState.Dead, 5);
+
+            // Drained from an index past the grid's edge, the water stays gone through the next floods.
+            host.Do(() => game.WorldGrid.RemoveWater(game.Player.XIndex - game.WorldGrid.Width, game.Player.YIndex));
+            System.Threading.Thread.Sleep(2500);
+            Assert.Equal(0, host.Do(() => game.WorldGrid.GetCellsOfType(WorldCell.CellState.Water)));
         }
 
         [Fact]
         public void Job6_InGameMenuResumesRestartsAndExits()
         {
             host.MainMenu(paid: true);
-            SaveUserLevel("One", "");
-            GameGameStateObject game = Play("One");
+            SaveUserLevel("Restart", "", level => level.SetPieces.Add(new SetPieceData { Key = "Intro" }));
+            GameGameStateObject game = Play("Restart");
 
             host.Press(Keys.Enter);
             Assert.True(host.Do(() => GameHost.Field<bool>(game, "menuActive")));
@@ -198,7 +203,9 @@ namespace Crawlers.Tests
             host.Choose(host.InGameMenu, "Yes");
             host.Until(() => host.World.IsChangingState());
             host.WaitForState(GameWorld.GameState.Game);
-            Assert.Equal("One", game.LevelName);
+            Assert.Equal("Restart", game.LevelName);
+            host.Frames(3);
+            Assert.True(host.Do(() => game.Queen.SetNewLiar(10, 10)));
 
             host.Press(Keys.Enter);
             host.Choose(host.InGameMenu, "Exit");
@@ -217,6 +224,10 @@ namespace Crawlers.Tests
             host.Until(() => GameHost.Field<int>(host.World, "activeTextBox") >= 0);
             for (int page = 0; page < 10 && host.Do(() => GameHost.Field<int>(host.World, "activeTextBox") >= 0); page++)
                 host.Press(Keys.Space, 2);
+            Assert.Equal(-1, host.Do(() => GameHost.Field<int>(host.World, "activeTextBox")));
+
+            host.Do(() => { host.World.SetActiveTextBox(0); host.World.RemoveTextBox(0); });
+            host.Frames(3);
             Assert.Equal(-1, host.Do(() => GameHost.Field<int>(host.World, "activeTextBox")));
         }
 

@@ -18,8 +18,8 @@ namespace Crawlers.AI
             WorldGrid grid = search.WorldGrid;
 
             bool pass = grid.IsCellPassable(search.XIndex, search.YIndex);
-            // The goal's indices are mapped relative to the search cell, and the squared gap is
-            // taken from those, e.g. a gap of 3 and 4 scores 25.
+            // The search cell's indices are mapped across the grid's wrap to lie nearest the goal,
+            // and the squared gap is taken from those, e.g. a gap of 3 and 4 scores 25.
             int relX = search.GetRelativeXIndex(goal.XIndex);
             int relY = search.GetRelativeYIndex(goal.YIndex);
 

@@ -53,7 +53,7 @@ namespace Crawlers.Events
                     i--;
 
                     //check if we hit our trigger count and remove if neccessary
-                    if (gameEvent.TriggerCount > gameEvent.MaxTriggerCount)
+                    if (gameEvent.TriggerCount >= gameEvent.MaxTriggerCount)
                         events.Remove(gameEvent);
                 }
             }

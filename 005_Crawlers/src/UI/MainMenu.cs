@@ -827,6 +827,10 @@ namespace Crawlers.UI
             // when it has since been taken.
             newLevelName = GetFirstFree(newLevelName);
             levelEditorNewMenu_labelName.Text.Format("Name: {0}", newLevelName);
+            // The free name clears an error left from an earlier visit.
+            levelEditorNewMenu_labelConfirm.Enabled = true;
+            levelEditorNewMenu_labelError.Text.Clear();
+            ResizeLevelEditorNewMenu();
             SetCurrentMenu(LEVEL_EDITOR_NEW_MENU);
         }
 
@@ -1118,6 +1122,8 @@ namespace Crawlers.UI
             
             if (!world.StorageManager.HasStorageDevice)
             {
+                // The menu stays in use when the editor is not opened.
+                active = true;
                 SetCurrentMenu(LEVEL_EDITOR_MENU);
 
                 return;
@@ -1231,6 +1237,8 @@ namespace Crawlers.UI
 
             if (!world.StorageManager.HasStorageDevice)
             {
+                // The menu stays in use when the editor is not opened.
+                active = true;
                 SetCurrentMenu(LEVEL_EDITOR_MENU);
 
                 return;

@@ -16,6 +16,9 @@ namespace Crawlers.UI
         protected GameWorld game;
         protected List<RadialMenuItem> menuItems = new List<RadialMenuItem>();
         protected RadialMenuItem selectedItem;
+        // The item whose arc the stick is in, selected or not, so the move sound plays once on
+        // entering an arc.
+        private RadialMenuItem arcItem;
         protected MenuCallBack callBack;
         protected string font;
         protected Sprite sprite;
@@ -102,16 +105,18 @@ namespace Crawlers.UI
             {
                 this.UnselectAll();
                 this.selectedItem = null;
+                this.arcItem = null;
                 return;
             }
             foreach (RadialMenuItem item in this.menuItems)
             {
                 if(angle >= item.AngleLower && angle < item.AngleUpper)
                 {
-                    if (this.selectedItem != item)
+                    if (this.arcItem != item)
                     {
                         this.game.SoundSystem.PlayCue(ref this.menuMoveCue);
                     }
+                    this.arcItem = item;
                     if (this.selectedItem != null)
                     {
                         this.selectedItem.Selected = false;
@@ -257,7 +262,9 @@ namespace Crawlers.UI
                 SpriteFont font = menu.GetFont();
                 Vector2 size = font.MeasureString(caption);
 
-                if (x == 0)
+                // Cosine of a quarter turn is not exactly 0 in floats, so under half a pixel
+                // counts as centred.
+                if (System.Math.Abs(x) < 0.5f)
                 {
                     x -= size.X / 2;
                 }

@@ -105,9 +105,7 @@ namespace Crawlers.UI
 			keys.Add("`", Keys.OemTilde);
 			keys.Add("\"", Keys.OemQuotes);
 			keys.Add("?", Keys.OemQuestion);
-			// The comma entry's string includes a trailing space, so this key appends two
-			// characters.
-			keys.Add(", ", Keys.OemComma);
+			keys.Add(",", Keys.OemComma);
 			keys.Add(".", Keys.OemPeriod);
 			keys.Add("-", Keys.OemMinus);
 		}
