@@ -291,10 +291,7 @@ namespace Crawlers
             
             seekersToRemove = null;
             seekersToAdd = null;
-            foreach (LevelEditorMarker seeker in seekers)
-            {
-                seeker.Dispose();
-            }
+            ClearSeekerSpawnPoints();
             seekers = null;
 
             // Set pieces registered by the loaded level are removed from the world so they do not

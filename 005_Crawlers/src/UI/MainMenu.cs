@@ -1122,8 +1122,6 @@ namespace Crawlers.UI
             
             if (!world.StorageManager.HasStorageDevice)
             {
-                // The menu stays in use when the editor is not opened.
-                active = true;
                 SetCurrentMenu(LEVEL_EDITOR_MENU);
 
                 return;
