@@ -8,7 +8,6 @@ namespace QualaFen
 	{
 		public static TagCompound Load(Stream stream)
 		{
-			TagCompound root = null;
 			BinaryStreamReader reader = new BinaryStreamReader(stream) { BigEndian = true };
 			byte tagType = reader.ReadByte();
 			if (tagType != TagCompound.TAG_TYPE)
@@ -16,8 +15,7 @@ namespace QualaFen
 				return null;
 			}
 
-			root = new TagCompound(reader);
-			return root;
+			return new TagCompound(reader);
 		}
 	}
 

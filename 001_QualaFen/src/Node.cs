@@ -136,7 +136,7 @@ namespace QualaFen
 			NodeTypeID type;
 			try
 			{
-				type = (NodeTypeID)GetNodeTypeID(reader.ReadByte());
+				type = GetNodeTypeID(reader.ReadByte());
 			}
 			catch (System.ArgumentException argEx)
 			{
