@@ -99,14 +99,14 @@ namespace CrawlersData
 
             // Each position is written either as a crawler number or, when that number is 0, as
             // explicit grid X and Y. Load reads them back under the same rule.
-            writer.Write((float)Distance);
-            writer.Write((byte)Crawler1);
+            writer.Write(Distance);
+            writer.Write(Crawler1);
             if (Crawler1 == 0)
             {
                 writer.Write(XIndex1);
                 writer.Write(YIndex1);
             }
-            writer.Write((byte)Crawler2);
+            writer.Write(Crawler2);
             if (Crawler2 == 0)
             {
                 writer.Write(XIndex2);

@@ -14,8 +14,8 @@ namespace CrawlersData
         public void Save(QualaFen.BinaryStreamWriter writer)
         {
             //write grid size
-            writer.Write((byte)Width);
-            writer.Write((byte)Height);
+            writer.Write(Width);
+            writer.Write(Height);
 
             //write cell data
             for (byte x = 0; x < Width; ++x)

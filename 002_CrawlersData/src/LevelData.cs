@@ -113,16 +113,16 @@ namespace CrawlersData
             QualaFen.BinaryStreamWriter writer = new QualaFen.BinaryStreamWriter(stream);
 
             // write save version
-            writer.Write((ushort)CURRENT_VERSION);
+            writer.Write(CURRENT_VERSION);
 
             // The order here must match Load field for field.
             level.Lair.Save(writer);
 
             //misc info
-            writer.Write((byte)level.RequiredPower);
-            writer.Write((byte)level.PlayerReviveCost);
-            writer.Write((byte)level.MaxSeekers);
-            writer.Write((uint)level.Flags);
+            writer.Write(level.RequiredPower);
+            writer.Write(level.PlayerReviveCost);
+            writer.Write(level.MaxSeekers);
+            writer.Write(level.Flags);
             writer.Write((byte)level.SeekerSpawnPoints.Count);
             foreach (var index in level.SeekerSpawnPoints)
             {

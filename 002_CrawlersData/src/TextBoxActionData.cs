@@ -36,8 +36,8 @@ namespace CrawlersData
         {
             TextBoxActionData textData = new TextBoxActionData();
 
-            byte pages = reader.ReadByte();
-            for (byte i = 0; i < pages; ++i)
+            byte pageCount = reader.ReadByte();
+            for (byte i = 0; i < pageCount; ++i)
             {
                 textData.pages.Add(Page.Load(reader, loadedVersion));
             }
@@ -99,9 +99,7 @@ namespace CrawlersData
             public static Page Load(QualaFen.BinaryStreamReader reader, ushort loadedVersion)
             {
                 ushort strLen = reader.ReadUShort();
-                Page data = new Page(reader.ReadString(strLen));
-
-                return data;
+                return new Page(reader.ReadString(strLen));
             }
 
             public string PageText { get; set; }

@@ -23,11 +23,11 @@ namespace CrawlersData
 
         public static new ActionData Load(QualaFen.BinaryStreamReader reader, ushort loadedVersion)
         {
-            TimerActionData gridData = new TimerActionData();
+            TimerActionData timerData = new TimerActionData();
 
-            gridData.Time = reader.ReadFloat();
+            timerData.Time = reader.ReadFloat();
 
-            return gridData;
+            return timerData;
         }
 
         //properties

@@ -108,7 +108,7 @@ namespace Crawlers.Tests
             Assert.Equal(2.5f, ((TimerActionData)loaded.Actions[3]).Time);
             Assert.Equal("LevelStart", ((SetPieceActionData)loaded.Actions[4]).SetPieceKey);
             DistanceCheckEventData distance = (DistanceCheckEventData)loaded.Events[0];
-            Assert.Equal((3f, 7, 8, 1), (distance.Distance, (int)distance.XIndex1, (int)distance.YIndex1, (int)distance.Crawler2));
+            Assert.Equal((3f, 7, 8, 1), (distance.Distance, distance.XIndex1, distance.YIndex1, distance.Crawler2));
             Assert.Equal("Intro", loaded.SetPieces[0].Key);
             Assert.Equal(4, loaded.SetPieces[0].Actions[0]);
         }
