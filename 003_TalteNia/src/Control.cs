@@ -98,64 +98,8 @@ namespace TalteNia
             get { return Enabled; }
         }
 
-        private EventHandler actionStarted;
-        private EventHandler actionEnded;
-
-        /// <summary>
-        /// Subscriptions use a compare-and-swap loop so that concurrent add or remove calls do not
-        /// lose a handler; the loop retries until no other thread changed the field in between.
-        /// </summary>
-        public event EventHandler ActionStarted
-        {
-            add
-            {
-                EventHandler eh = actionStarted;
-                EventHandler eh2;
-
-                do
-                {
-                    eh2 = eh;
-                    eh = System.Threading.Interlocked.CompareExchange<EventHandler>(ref actionStarted, eh2 + value, eh2);
-                } while (eh != eh2);
-            }
-            remove
-            {
-                EventHandler eh = actionStarted;
-                EventHandler eh2;
-
-                do
-                {
-                    eh2 = eh;
-                    eh = System.Threading.Interlocked.CompareExchange<EventHandler>(ref actionStarted, eh2 - value, eh2);
-                } while (eh != eh2);
-            }
-        }
-
-        public event EventHandler ActionEnded
-        {
-            add
-            {
-                EventHandler eh = actionEnded;
-                EventHandler eh2;
-
-                do
-                {
-                    eh2 = eh;
-                    eh = System.Threading.Interlocked.CompareExchange<EventHandler>(ref actionEnded, eh2 + value, eh2);
-                } while (eh != eh2);
-            }
-            remove
-            {
-                EventHandler eh = actionEnded;
-                EventHandler eh2;
-
-                do
-                {
-                    eh2 = eh;
-                    eh = System.Threading.Interlocked.CompareExchange<EventHandler>(ref actionEnded, eh2 - value, eh2);
-                } while (eh != eh2);
-            }
-        }
+        public event EventHandler ActionStarted;
+        public event EventHandler ActionEnded;
 
         protected Layout currentLayout;
 
@@ -260,17 +204,17 @@ namespace TalteNia
         public virtual void ActionStart()
         {
             // Events are raised with null EventArgs, so handlers must not read the argument.
-            if (actionStarted != null)
+            if (ActionStarted != null)
             {
-                actionStarted(this, null);
+                ActionStarted(this, null);
             }
         }
 
         public virtual void ActionEnd()
         {
-            if (actionEnded != null)
+            if (ActionEnded != null)
             {
-                actionEnded(this, null);
+                ActionEnded(this, null);
             }
         }
 
@@ -330,12 +274,12 @@ namespace TalteNia
         /// </summary>
         public void RemoveActionStarted()
         {
-            actionStarted = null;
+            ActionStarted = null;
         }
 
         public void RemoveActionEnded()
         {
-            actionEnded = null;
+            ActionEnded = null;
         }
     }
 }

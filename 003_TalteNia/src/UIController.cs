@@ -26,11 +26,10 @@ namespace TalteNia
             }
 
             int index = controlsContainer.GetFirstSelectedIndex();
-            int next = index;
 
             // With no selection the index is -1, so the search starts at 0; it passes at most once
             // through the list and stays put if no control is selectable.
-            next = (index + 1) % controlsContainer.Count();
+            int next = (index + 1) % controlsContainer.Count();
 
             foreach (Control control in controlsContainer.Controls)
             {
