@@ -61,7 +61,7 @@ namespace TorlaVex
 		{
 			// Aspect ratio is viewport width over height, e.g. 800x600 gives 1.333.
 			Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, 
-			                                                  (float)Game.GraphicsDevice.Viewport.Width / (float)Game.GraphicsDevice.Viewport.Height, 
+			                                                  (float)Game.GraphicsDevice.Viewport.Width / Game.GraphicsDevice.Viewport.Height, 
 			                                                  nearPlaneDistance, farPlaneDistance);
 		}
 		

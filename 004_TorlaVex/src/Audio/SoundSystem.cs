@@ -58,9 +58,8 @@ namespace TorlaVex.Audio
 
         public virtual void Unload()
         {
-            // Before Load, engine is null and this does nothing. The cast to Object makes this a
-            // plain reference comparison.
-            if ((Object)engine != null)
+            // Before Load, engine is null and this does nothing.
+            if (engine != null)
             {
                 // Pending cues are disposed before the engine and banks they depend on.
                 RemoveRequestedCues();
@@ -76,7 +75,7 @@ namespace TorlaVex.Audio
             if (!Enabled)
                 return;
 
-            if ((Object)engine != null)
+            if (engine != null)
             {
                 // XACT only advances its playback state when the engine is updated each frame.
                 engine.Update();
@@ -185,7 +184,7 @@ namespace TorlaVex.Audio
 
         public void StopCue(Cue cue)
         {
-            if ((Object)cue != null)
+            if (cue != null)
                 cue.Stop(AudioStopOptions.AsAuthored);
         }
 

@@ -29,8 +29,8 @@ namespace TorlaVex.Misc
             // persistence 0.5, frequencies run 1 to 32 and amplitudes 1 to 1/32.
             for(int i = 0; i < octaves; i++)
             {
-                float frequency = (float)Math.Pow(2, (double)i);
-                float amplitude = (float)Math.Pow((double)persistence, (double)i);
+                float frequency = (float)Math.Pow(2, i);
+                float amplitude = (float)Math.Pow(persistence, i);
 
                 total = total + InterpolatedNoise(x * frequency, interpolationType) * amplitude;
             }
@@ -171,8 +171,8 @@ namespace TorlaVex.Misc
             
             for(int i = 0; i < octaves; i++)
             {
-                float frequency = (float)Math.Pow(2, (double)i);
-                float amplitude = (float)Math.Pow((double)persistence, (double)i);
+                float frequency = (float)Math.Pow(2, i);
+                float amplitude = (float)Math.Pow(persistence, i);
 
                 total = total + InterpolatedNoise_2D(x * frequency, y * frequency, interpolationType) * amplitude;
             }

@@ -191,7 +191,7 @@ namespace TorlaVex.Misc
 
                 // Set the start to the first line drawn:
                 int displayLines = (consoleSize.Height - (textMargin * 2)) / 10;
-                startLine = (int)MathHelper.Max(0, contents.Count - displayLines);
+                startLine = MathHelper.Max(0, contents.Count - displayLines);
             }
         }
 

@@ -53,9 +53,9 @@ namespace TorlaVex.Collision.Collision2D {
         public void Add(ICollidable2D collidable) {
             // Overwrites any existing ID, so re-adding an object gives it a new ID.
             collidable.CollisionID = nextID++;
-            collidables.Add(collidable as ICollidable2D);
+            collidables.Add(collidable);
             foreach (var colider in broadPhaseColliders) {
-                colider.Add(collidable as ICollidable2D);
+                colider.Add(collidable);
             }
         }
 
@@ -64,9 +64,9 @@ namespace TorlaVex.Collision.Collision2D {
         /// </summary>
         /// <param name="collidable"></param>
         public void Remove(ICollidable2D collidable) {
-            collidables.Remove(collidable as ICollidable2D);
+            collidables.Remove(collidable);
             foreach (var colider in broadPhaseColliders) {
-                colider.Remove(collidable as ICollidable2D);
+                colider.Remove(collidable);
             }
             // Its pairs go back to the pool; Reset tells both sides of a live contact that it ended.
             for (int i = collisionPairs.Count - 1; i >= 0; --i) {

@@ -185,11 +185,10 @@ namespace TorlaVex.Collision.Collision2D
                 collision = true;
 
                 // Call the collision handlers of both collidables
-                bool callback1 = false, callback2 = false;
                 // Entry fires once, on the first frame the manager reports contact; later frames
                 // go to ContinuedCollision.
-                callback1 = collidable1.Collision(this, collidable2);
-                callback2 = collidable2.Collision(this, collidable1);
+                collidable1.Collision(this, collidable2);
+                collidable2.Collision(this, collidable1);
             }
             // If they were colliding but then no longer are...
             else if (collision && !colliding)

@@ -118,9 +118,6 @@ namespace TorlaVex.Collision.Collision2D
             Color[] texMask = new Color[texture.Width * texture.Height];
             texture.GetData<Color>(texMask);
 
-            int frameWidth = spriteSheet.FrameWidth;
-            int frameHeight = spriteSheet.FrameHeight;
-
             int framesX = spriteSheet.XFrames;
             int framesY = spriteSheet.YFrames;
 

@@ -104,19 +104,19 @@ namespace TorlaVex.Collision.Collision3D
 
             // x returns minimum projection of center onto major axis
             halfSize.X = 0;
-            halfSize.X += (float)(Math.Abs(transform.M11) * originalAABB.HalfSize.X);
-            halfSize.X += (float)(Math.Abs(transform.M21) * originalAABB.HalfSize.Y);
-            halfSize.X += (float)(Math.Abs(transform.M31) * originalAABB.HalfSize.Z);
+            halfSize.X += Math.Abs(transform.M11) * originalAABB.HalfSize.X;
+            halfSize.X += Math.Abs(transform.M21) * originalAABB.HalfSize.Y;
+            halfSize.X += Math.Abs(transform.M31) * originalAABB.HalfSize.Z;
 
             halfSize.Y = 0;
-            halfSize.Y += (float)(Math.Abs(transform.M12) * originalAABB.HalfSize.X);
-            halfSize.Y += (float)(Math.Abs(transform.M22) * originalAABB.HalfSize.Y);
-            halfSize.Y += (float)(Math.Abs(transform.M32) * originalAABB.HalfSize.Z);
+            halfSize.Y += Math.Abs(transform.M12) * originalAABB.HalfSize.X;
+            halfSize.Y += Math.Abs(transform.M22) * originalAABB.HalfSize.Y;
+            halfSize.Y += Math.Abs(transform.M32) * originalAABB.HalfSize.Z;
 
             halfSize.Z = 0;
-            halfSize.Z += (float)(Math.Abs(transform.M13) * originalAABB.HalfSize.X);
-            halfSize.Z += (float)(Math.Abs(transform.M23) * originalAABB.HalfSize.Y);
-            halfSize.Z += (float)(Math.Abs(transform.M33) * originalAABB.HalfSize.Z);
+            halfSize.Z += Math.Abs(transform.M13) * originalAABB.HalfSize.X;
+            halfSize.Z += Math.Abs(transform.M23) * originalAABB.HalfSize.Y;
+            halfSize.Z += Math.Abs(transform.M33) * originalAABB.HalfSize.Z;
 
             resultAABB.HalfSize = halfSize;
         }

@@ -44,30 +44,27 @@ namespace TorlaVex.Collision.Collision3D
 
 		public bool TestCollision()
 		{
-			bool fInersection = collisionManager.Colliding(this);
+			bool colliding = collisionManager.Colliding(this);
 
 			// Collision callbacks fire once, on the first frame of overlap. Each later test only
 			// returns the raw intersection result.
-			if(fInersection && !collision)
+			if(colliding && !collision)
 			{
 				collision = true;
 
-				bool f = false;
-				bool h = false;
-
-				f = collidable1.Collision(this.collidable2);
-				h = collidable2.Collision(this.collidable1);
+				collidable1.Collision(this.collidable2);
+				collidable2.Collision(this.collidable1);
 			}
 			else
 			{
-				if(collision && !fInersection)
+				if(collision && !colliding)
 				{
 					//sep
 					Seperate();
 				}
 			}
 
-			return fInersection;
+			return colliding;
 		}
 
 		public void Seperate()
