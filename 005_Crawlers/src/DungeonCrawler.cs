@@ -490,26 +490,25 @@ namespace Crawlers
                 }
             }
 
-            // X is checked first, so a diagonal target faces sideways. Direction codes are 0 left,
-            // 1 up, 2 right, 3 down.
+            // X is checked first, so a diagonal target faces sideways.
             if (xDiff < 0)
             {
-                currentDirection = 0;
+                currentDirection = Direction.Left;
                 targetAngle = MathHelper.Pi;
             }
             else if (xDiff > 0)
             {
-                currentDirection = 2;
+                currentDirection = Direction.Right;
                 targetAngle = 0;
             }
             else if (yDiff < 0)
             {
-                currentDirection = 1;
+                currentDirection = Direction.Up;
                 targetAngle = MathHelper.PiOver2;
             }
             else if (yDiff > 0)
             {
-                currentDirection = 3;
+                currentDirection = Direction.Down;
                 // 3π/2 radians, the facing for +Y.
                 targetAngle = (MathHelper.PiOver2) + MathHelper.Pi;
             }

@@ -882,10 +882,10 @@ namespace Crawlers
             foreach (EventData ed in levelData.Events)
             {
                 GameEvent gEvent = null;
-                // Bit 32 marks a distance-check event. It builds the special event type only when
-                // the data object is also a DistanceCheckEventData; otherwise a plain event is
-                // built and the bit adds no trigger.
-                if ((ed.Triggers & 32) > 0 && ed is DistanceCheckEventData)
+                // The distance-check bit marks a distance-check event. It builds the special event
+                // type only when the data object is also a DistanceCheckEventData; otherwise a
+                // plain event is built and the bit adds no trigger.
+                if ((ed.Triggers & EventData.TRIGGER_DISTANCE_CHECK) > 0 && ed is DistanceCheckEventData)
                 {
                     // probably the most important special event
                     DistanceCheckEventData dEvent = ed as DistanceCheckEventData;
@@ -912,19 +912,19 @@ namespace Crawlers
                 }
 
                 // add the event's trigger
-                if ((ed.Triggers & 1) > 0)
+                if ((ed.Triggers & EventData.TRIGGER_LEVEL_START) > 0)
                     gEvent.AddTrigger(GameEvent.EventTrigger.LevelStart);
-                else if ((ed.Triggers & 4) > 0)
+                else if ((ed.Triggers & EventData.TRIGGER_LEVEL_FAILED) > 0)
                     gEvent.AddTrigger(GameEvent.EventTrigger.LevelFailed);
-                else if ((ed.Triggers & 2) > 0)
+                else if ((ed.Triggers & EventData.TRIGGER_LEVEL_COMPLETE) > 0)
                     gEvent.AddTrigger(GameEvent.EventTrigger.LevelCompleted);
-                else if ((ed.Triggers & 8) > 0)
+                else if ((ed.Triggers & EventData.TRIGGER_POWER_CONSUMED) > 0)
                     gEvent.AddTrigger(GameEvent.EventTrigger.PowerConsumed);
-                else if ((ed.Triggers & 64) > 0)
+                else if ((ed.Triggers & EventData.TRIGGER_PLAYER_DUG) > 0)
                     gEvent.AddTrigger(GameEvent.EventTrigger.PlayerDug);
-                else if ((ed.Triggers & 16) > 0)
+                else if ((ed.Triggers & EventData.TRIGGER_PLAYER_DEATH) > 0)
                     gEvent.AddTrigger(GameEvent.EventTrigger.PlayerDeath);
-                else if ((ed.Triggers & 128) > 0)
+                else if ((ed.Triggers & EventData.TRIGGER_PLAYER_COLLECTED_POWER) > 0)
                     gEvent.AddTrigger(GameEvent.EventTrigger.PlayerCollectedPower);
                 
                 // add all the actions

@@ -187,8 +187,6 @@ namespace Crawlers
         /// </summary>
         public void LoadSharedContent()
         {
-            STContentManager cm = Content as STContentManager;
-
             soundSystem = new CrawlersSoundSystem(this);
             soundSystem.Load("Content\\Audio\\DungeonAudio.xgs",
                              "Content\\Audio\\Sound Bank.xsb",
@@ -1546,7 +1544,6 @@ namespace Crawlers
             {
                 Matrix offset = GetDrawOffsetMatrix(ref world);
 
-                EffectParameterCollection p = effect.Parameters;
                 if (effect is BasicEffect)
                 {
                     // offset as well, applied after world so the wrap shift is in world space
@@ -1564,7 +1561,6 @@ namespace Crawlers
             }
             else
             {
-                EffectParameterCollection p = effect.Parameters;
                 if (effect is BasicEffect)
                 {
                     effect.Parameters["WorldViewProj"].SetValue(world * Camera.View * Camera.Projection);

@@ -168,9 +168,7 @@ namespace Crawlers
                 WorldGrid grid = new WorldGrid(world, this, levelData.Grid.Width, levelData.Grid.Height);
                 WorldGrid = grid;
                 WorldGenerator.SetGridFromLevelData(world, this, levelData);
-                // Lair indices are stored as floats in LevelData and are truncated to whole cell
-                // indices here.
-                queen.Position = WorldGrid.GetCellCentre((int)levelData.Lair.X, (int)levelData.Lair.Y);
+                queen.Position = WorldGrid.GetCellCentre(levelData.Lair.X, levelData.Lair.Y);
             }
 
             WorldGrid.HorizontalCellsToDraw = 25;
@@ -1116,11 +1114,11 @@ namespace Crawlers
 
             // The numbers printed run from 1, which are the enum values that AddAction expects
             // (BaseAction, 0, is not an action to add).
-            world.Console.Add(string.Format("{0}: {1}", ++count, (ActionData.ActionType)ActionData.ActionType.ConsoleOutput));
-            world.Console.Add(string.Format("{0}: {1}", ++count, (ActionData.ActionType)ActionData.ActionType.TextBox));
-            world.Console.Add(string.Format("{0}: {1}", ++count, (ActionData.ActionType)ActionData.ActionType.ChangeGrid));
-            world.Console.Add(string.Format("{0}: {1}", ++count, (ActionData.ActionType)ActionData.ActionType.Timer));
-            world.Console.Add(string.Format("{0}: {1}", ++count, (ActionData.ActionType)ActionData.ActionType.SetPiece));
+            world.Console.Add(string.Format("{0}: {1}", ++count, ActionData.ActionType.ConsoleOutput));
+            world.Console.Add(string.Format("{0}: {1}", ++count, ActionData.ActionType.TextBox));
+            world.Console.Add(string.Format("{0}: {1}", ++count, ActionData.ActionType.ChangeGrid));
+            world.Console.Add(string.Format("{0}: {1}", ++count, ActionData.ActionType.Timer));
+            world.Console.Add(string.Format("{0}: {1}", ++count, ActionData.ActionType.SetPiece));
 
             world.Console.Add("<---------------------->");
         }
@@ -1436,8 +1434,7 @@ namespace Crawlers
 
         private string GetLevelEditorModeString(LevelEditorMode mode)
         {
-            LevelEditorMode editMode = (LevelEditorMode)mode;
-            switch (editMode)
+            switch (mode)
             {
                 case LevelEditorMode.Cells:
                     return " World Cells ";
@@ -1454,8 +1451,7 @@ namespace Crawlers
 
         public string GetCellStateString(WorldCell.CellState cellState)
         {
-            WorldCell.CellState cellType = (WorldCell.CellState)cellState;
-            switch (cellType)
+            switch (cellState)
             {
                 case WorldCell.CellState.Earth:
                     return " Earth ";

@@ -291,7 +291,7 @@ namespace Crawlers
                 // Example: 10 power cells with 8 reachable gives 0.8 and is accepted. With no
                 // power cells the ratio is 0/0, which is NaN. The comparison is then false and the
                 // layout is retried.
-                regenWorld = (float)reachablePowerCells / (float)power.Count >= 0.8f ? regenWorld : false;
+                regenWorld = (float)reachablePowerCells / power.Count >= 0.8f ? regenWorld : false;
 
                 // Seekers and their spawn points are placed only in the layout that is kept, the
                 // accepted one or the last one tried.
@@ -757,7 +757,7 @@ namespace Crawlers
                         break;
                 }
 
-                statePercent = (float)amountOfStateCells / (float)(grid.Height * grid.Width);
+                statePercent = (float)amountOfStateCells / (grid.Height * grid.Width);
                 if (statePercent < minStatePercent)
                 {
                     // Each adjustment moves the threshold by half its current value. For example,

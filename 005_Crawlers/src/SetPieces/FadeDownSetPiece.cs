@@ -52,7 +52,7 @@ namespace Crawlers.SetPieces
             {
                 // Example: 0.5s into a 2s fade gives alpha 63. A FadeTime of 0 goes straight to
                 // the branch above.
-                fadeColour.A = (byte)((SetPieceTime / FadeTime)* (float)byte.MaxValue);
+                fadeColour.A = (byte)((SetPieceTime / FadeTime)* byte.MaxValue);
             }
 
             world.OverlayColour = fadeColour;

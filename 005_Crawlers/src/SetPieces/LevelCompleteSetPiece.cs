@@ -79,7 +79,7 @@ namespace Crawlers.SetPieces {
                 phaseBloomTime += timeStep;
                 // Rises linearly to 30 over phaseBloomLength; at 5 of 10 seconds the intensity is
                 // 15.
-                world.BloomSettings.BloomIntensity = 30f * ((float)phaseBloomTime / phaseBloomLength);
+                world.BloomSettings.BloomIntensity = 30f * (phaseBloomTime / phaseBloomLength);
                 // Grows by half the current range per second, so growth compounds: about 1.65x per
                 // second at small steps.
                 queen.Light.MaxRange = queen.Light.MaxRange + (queen.Light.MaxRange / 2) * timeStep;

@@ -76,7 +76,7 @@ namespace Crawlers.SetPieces {
                 phaseBloomTime += timeStep;
                 // Rises linearly to 10 over phaseBloomLength; at 2.5 of 5 seconds the intensity is
                 // 5.
-                world.BloomSettings.BloomIntensity = 10f * ((float)phaseBloomTime / phaseBloomLength);
+                world.BloomSettings.BloomIntensity = 10f * (phaseBloomTime / phaseBloomLength);
                 // Shrinks linearly from the captured range so it reaches zero after
                 // phaseBloomLength-2 seconds, for example 300 over 3 seconds is 100 per second.
                 queen.Light.MaxRange = queen.Light.MaxRange - originalLightRange/(phaseBloomLength-2) * timeStep;
