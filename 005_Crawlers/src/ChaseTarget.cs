@@ -40,8 +40,6 @@ namespace Crawlers
 		{
 			base.Update( gameTime );
 
-			float timeStep = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
 			float distance = STMaths.DistanceSquared( targetX, targetZ, X, Z );
 
 			if ( distance > minDistance )

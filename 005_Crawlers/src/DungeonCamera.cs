@@ -59,10 +59,7 @@ namespace Crawlers
             }
             else if ( mode == CameraMode.Free )
             {
-                float cameraSpeedModifier = float.NaN;
-                // Replaces the NaN starting value; if the modifier were NaN, the movement would
-                // become NaN too.
-                cameraSpeedModifier = cameraSpeedModifier = ControlsManager.CameraSpeedModifier();
+                float cameraSpeedModifier = ControlsManager.CameraSpeedModifier();
 
                 Vector2 move = new Vector2();
                 ControlsManager.GetCameraMovement( ref move );

@@ -97,8 +97,6 @@ namespace Crawlers
 
 		public override void Update(GameTime timeStep)
 		{
-			float timeValue = (float)timeStep.ElapsedGameTime.TotalSeconds;
-
 			if (state == CrawlerState.Dead)
 				return;
 

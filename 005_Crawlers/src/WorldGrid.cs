@@ -376,14 +376,10 @@ namespace Crawlers
                     int firstXIndex = (int)(world.Camera.CameraPosition.X / cellSize) - hCellsToDraw / 2;
                     int firstZIndex = (int)(world.Camera.CameraPosition.Z / cellSize) - vCellsToDraw / 2;
 
-                    Matrix scale = Matrix.CreateScale(cellSize);
-
                     for (int x = firstXIndex; x < firstXIndex + hCellsToDraw; x++)
                     {
                         for (int z = firstZIndex; z < firstZIndex + vCellsToDraw; z++)
                         {
-                            WorldCell cell = GetCell(x, z);
-                            
                             Vector3 translation = new Vector3(x * cellSize + cellSize / 2.0f, 0, z * cellSize + cellSize / 2.0f);
                             Vector2 screenPos = world.TransformToScreenCoords(translation);
                             

@@ -43,8 +43,6 @@ namespace Crawlers.Audio
 			// While a fade runs, the faded value is written to both categories every update.
 			if (volumeFader.Active)
 			{
-				float volume = volumeFader.FadeValue;
-
 				volumeFader.Update(timeStep);
 
 				SetVolume(volumeFader.FadeValue);
