@@ -152,7 +152,7 @@ namespace Crawlers.Tests
 
         /// <summary>
         /// Leaves through the main menu's Exit, as a player does, and fails the run when that does
-        /// not end the game (job 1: the menu's Exit ends the process cleanly).
+        /// not end the game (the menu's Exit ends the process cleanly).
         /// </summary>
         public void Dispose()
         {

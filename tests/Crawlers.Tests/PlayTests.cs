@@ -8,14 +8,14 @@ using Xunit;
 namespace Crawlers.Tests
 {
     [Collection("Game")]
-    public class JobTests
+    public class PlayTests
     {
-        public JobTests(GameHost host) { this.host = host; }
+        public PlayTests(GameHost host) { this.host = host; }
 
         readonly GameHost host;
 
         [Fact]
-        public void Job1_StartShowsTheMenuWorldLitByTheWanderingLight()
+        public void StartShowsTheMenuWorldLitByTheWanderingLight()
         {
             host.WaitForState(GameWorld.GameState.MainMenu);
             Assert.Equal(1280, host.World.ScreenRect.Width);
@@ -26,7 +26,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job2_StartClaimsThePlayerAndAStorageDevice()
+        public void StartClaimsThePlayerAndAStorageDevice()
         {
             host.MainMenu(paid: false);
             Assert.Equal(1, host.World.PlayerIndex);
@@ -36,7 +36,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job3_TrialMainMenuMovesShowsCreditsAndLocksTheFullGame()
+        public void TrialMainMenuMovesShowsCreditsAndLocksTheFullGame()
         {
             host.MainMenu(paid: false);
             string quickPlay = string.Format("Quick Play ({0} plays remaining)", 2 - QuickPlays());
@@ -65,7 +65,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job4_TrialQuickPlayGeneratesALevelCountsThePlaysAndEndsOnThePurchasePage()
+        public void TrialQuickPlayGeneratesALevelCountsThePlaysAndEndsOnThePurchasePage()
         {
             host.MainMenu(paid: false);
             int before = QuickPlays();
@@ -99,7 +99,7 @@ namespace Crawlers.Tests
         void QuickPlays(int plays) { typeof(Crawlers.UI.MainMenu).GetField("quickPlays", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, plays); }
 
         [Fact]
-        public void Job4_EnergyCarriedToTheLairCompletesTheLevelWithBloom()
+        public void EnergyCarriedToTheLairCompletesTheLevelWithBloom()
         {
             host.MainMenu(paid: true);
             SaveUserLevel("One", "");
@@ -123,7 +123,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job5_ASeekerKillsThePlayerTheQueenRevivesForARisingCostThenFails()
+        public void ASeekerKillsThePlayerTheQueenRevivesForARisingCostThenFails()
         {
             host.MainMenu(paid: true);
             SaveUserLevel("Seeker", "", level =>
@@ -149,7 +149,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job5_WaterFloodsEachSecondAndTakingTheEnergyFailsTheLevel()
+        public void WaterFloodsEachSecondAndTakingTheEnergyFailsTheLevel()
         {
             host.MainMenu(paid: true);
             SaveUserLevel("Flood", "", level =>
@@ -170,7 +170,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job5_WaterDrownsThePlayer()
+        public void WaterDrownsThePlayer()
         {
             host.MainMenu(paid: true);
             SaveUserLevel("Drown", "");
@@ -186,7 +186,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job6_InGameMenuResumesRestartsAndExits()
+        public void InGameMenuResumesRestartsAndExits()
         {
             host.MainMenu(paid: true);
             SaveUserLevel("Restart", "", level => level.SetPieces.Add(new SetPieceData { Key = "Intro" }));
@@ -214,7 +214,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job7_TutorialPlaysItsStoryLevelWithItsTextBox()
+        public void TutorialPlaysItsStoryLevelWithItsTextBox()
         {
             host.MainMenu(paid: false);
             host.Choose(host.MainMenu, "Tutorial");
@@ -232,7 +232,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job8_PlayLevelListsTheOwnAndStockLevels()
+        public void PlayLevelListsTheOwnAndStockLevels()
         {
             host.MainMenu(paid: true);
             SaveUserLevel("Mine", "");
@@ -250,7 +250,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job9_LevelEditorCreatesPaintsPlacesSavesPlaysAndDeletes()
+        public void LevelEditorCreatesPaintsPlacesSavesPlaysAndDeletes()
         {
             host.MainMenu(paid: true);
             host.Choose(host.MainMenu, "Level Editor");
@@ -384,7 +384,7 @@ namespace Crawlers.Tests
         }
 
         [Fact]
-        public void Job10_ACompletedLevelGoesOnToTheLevelItNames()
+        public void ACompletedLevelGoesOnToTheLevelItNames()
         {
             host.MainMenu(paid: true);
             SaveUserLevel("First", "Second");

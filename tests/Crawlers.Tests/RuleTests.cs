@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Crawlers.Tests
 {
-    /// <summary>The rules that the jobs rest on, read in the running game.</summary>
+    /// <summary>The rules that play rests on, read in the running game.</summary>
     [Collection("Game")]
     public class RuleTests
     {
