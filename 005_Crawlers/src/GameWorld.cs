@@ -158,12 +158,12 @@ namespace Crawlers
             StatsTracker = new StatsTracker(this);
 
             // our fonts
-            SpriteFont pericles = Content.Load<SpriteFont>("Fonts/Cookies");
-            fonts.Add("Loading", pericles);
-            fonts.Add("Splash", pericles);
-            fonts.Add("Menu", pericles);
-            fonts.Add("TextBox", pericles);
-            fonts.Add("Cookies", pericles);
+            SpriteFont cookies = Content.Load<SpriteFont>("Fonts/Cookies");
+            fonts.Add("Loading", cookies);
+            fonts.Add("Splash", cookies);
+            fonts.Add("Menu", cookies);
+            fonts.Add("TextBox", cookies);
+            fonts.Add("Cookies", cookies);
 
             // our loading orbiters
             loadingOrbiter1 = new LoadingOrbiter();
@@ -621,29 +621,28 @@ namespace Crawlers
         {
             // This holds the current value, and is then overwritten by the parse result. A failed
             // parse also overwrites it.
-            bool oldValue = DebugDraw;
+            bool value = DebugDraw;
 
             if (args.Length > 0)
             {
                 // set new value
-                STTypeParser.BoolTryParse(args[0], out oldValue);
-                DebugDraw = oldValue;
+                STTypeParser.BoolTryParse(args[0], out value);
+                DebugDraw = value;
             }
-            console.Add(string.Format("Debug draw: {0}", oldValue));
+            console.Add(string.Format("Debug draw: {0}", value));
         }
 
         private void SetAmbientLighting(string[] args)
         {
-            // Arguments are read in the order r, b, g but stored as (r, b, g). The printout labels
-            // X, Y and Z as r, g and b.
-            float r, b, g;
+            // The three arguments are the red, green and blue parts, in that order.
+            float r, g, b;
             if (args.Length > 2)
             {
                 if (STTypeParser.FloatTryParse(args[0], out r) &&
-                    STTypeParser.FloatTryParse(args[1], out b) &&
-                    STTypeParser.FloatTryParse(args[2], out g))
+                    STTypeParser.FloatTryParse(args[1], out g) &&
+                    STTypeParser.FloatTryParse(args[2], out b))
                 {
-                    LightSystem.AmbientLightColour = new Vector4(r, b, g, 1f);
+                    LightSystem.AmbientLightColour = new Vector4(r, g, b, 1f);
                 }
             }
             console.Add(string.Format("AmbientLighting: r {0}, g {1}, b {2} ",
