@@ -17,7 +17,7 @@ namespace Crawlers.Tests
         [Fact]
         public void StartShowsTheMenuWorldLitByTheWanderingLight()
         {
-            host.WaitForState(GameWorld.GameState.MainMenu);
+            host.MainMenu(paid: false);
             Assert.Equal(1280, host.World.ScreenRect.Width);
             Assert.Equal(720, host.World.ScreenRect.Height);
             MainMenuGameStateObject menu = host.StateObject<MainMenuGameStateObject>(GameWorld.GameState.MainMenu);
