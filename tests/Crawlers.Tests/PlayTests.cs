@@ -345,14 +345,18 @@ namespace Crawlers.Tests
         {
             host.Choose(host.MainMenu, "Set Name");
             host.Until(() => host.World.TextInput.Active);
-            while (host.Do(() => host.World.TextInput.Line.Length) > 0)
-                host.Press(Keys.Back);
-            foreach (char c in name)
+            // A frame slower than the key repeat time types a held key twice: type it again then.
+            for (int tries = 0; tries < 3 && host.Do(() => host.World.TextInput.Line) != name; tries++)
             {
-                if (char.IsUpper(c))
-                    host.Hold(Keys.LeftShift);
-                host.Press((Keys)char.ToUpperInvariant(c));
-                host.Release(Keys.LeftShift);
+                while (host.Do(() => host.World.TextInput.Line.Length) > 0)
+                    host.Press(Keys.Back);
+                foreach (char c in name)
+                {
+                    if (char.IsUpper(c))
+                        host.Hold(Keys.LeftShift);
+                    host.Press((Keys)char.ToUpperInvariant(c));
+                    host.Release(Keys.LeftShift);
+                }
             }
             host.Press(Keys.Enter);
             host.Until(() => host.MainMenu().CurrentMenu == "LevelEditorNew");
